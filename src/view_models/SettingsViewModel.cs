@@ -118,6 +118,7 @@ namespace ChatWpfLibrary.ViewModels
                     if (userControlLog == null)
                     {
                         userControlLog = new UserControlLog(this);
+                        Logger.ReadLog(updateLogLayout, container.Dispatcher);
                     }
 
                     container.Content = userControlLog;

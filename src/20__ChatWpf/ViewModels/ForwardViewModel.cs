@@ -266,7 +266,7 @@ namespace ChatWpfLibrary.ViewModels
                     _selectedContactVisible = true;
                 else
                     _selectedContactVisible = false;
-                OnPropertyChangedName("SelectedContactModels");
+                OnPropertyChangedName("SelectedContactVisibility");
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Windows.Media.Imaging;
-using ChatWpfLibrary.Views;
 using System;
 
 namespace ChatWpfLibrary.ViewModels

@@ -1,4 +1,3 @@
-using ChatWpfLibrary.Connectors.DelegateClass;
 using ChatWpfLibrary.Domain.Models;
 using ChatWpfLibrary.Domain.Util;
 using System;

@@ -1,4 +1,3 @@
-using NotificationLibrary;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -8,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
 using Languages;
-using Languages.Builder;
 using ChatWpfLibrary.Domain.Util;
 using ChatWpfLibrary.ViewModels;
 using System.Collections.Generic;

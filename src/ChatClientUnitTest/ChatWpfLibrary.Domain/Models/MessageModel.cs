@@ -19,6 +19,15 @@ namespace ChatWpfLibrary.Domain.Models
     {
         private readonly string LOG_NAME = "MessageModel";
 
+        public const int TEXT_TYPE = 0;
+        public const int POSITION_TYPE = 2;
+        public const int CONTACT_TYPE = 3;
+        public const int CALL_KIND_TYPE = 10;
+        public const int IMAGE_TYPE = 101;
+        public const int VIDEO_TYPE = 102;
+        public const int AUDIO_TYPE = 103;
+        public const int FILE_TYPE = 104;
+
         IMainViewModel ImainViewModel;
 
         [field: NonSerialized]

@@ -1,4 +1,4 @@
-using ChatWpfLibrary.Connectors.DelegateClass;
+using static ChatWpfLibrary.Connectors.DelegateClass;
 using ChatWpfLibrary.Domain.Util;
 using ChatWpfLibrary.ViewModels;
 using NAudio.Wave;

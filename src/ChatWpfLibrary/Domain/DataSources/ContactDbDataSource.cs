@@ -106,7 +106,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 		private SQLiteConnectionString getConnectionStringTest()
 		{
 			sqliteConnectionString ??= new SQLiteConnectionString(
-				datapath: Const.LocalPath + sqlite_user_name,
+				databasePath: Const.LocalPath + sqlite_user_name,
 				openFlags: SQLiteOpenFlags.ReadOnly,
 				storeDateTimeAsTicks: true,
 				key: token,

@@ -272,7 +272,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 		private SQLiteConnectionString getConnectionString()
 		{
 			sqliteConnectionString ??= new SQLiteConnectionString(
-				datapath: Const.LocalPath + sqlite_user_name,
+				databasePath: Const.LocalPath + sqlite_user_name,
 				openFlags: SQLiteOpenFlags.ReadOnly,
 				storeDateTimeAsTicks: true,
 				key: token,
@@ -285,7 +285,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 		private SQLiteConnectionString getConnectionStringInWriteMode()
 		{
 			return new SQLiteConnectionString(
-				datapath: Const.LocalPath + sqlite_user_name,
+				databasePath: Const.LocalPath + sqlite_user_name,
 				openFlags: SQLiteOpenFlags.ReadWrite,
 				storeDateTimeAsTicks: true,
 				key: token,

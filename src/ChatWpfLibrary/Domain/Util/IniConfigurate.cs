@@ -5,14 +5,10 @@ using static ChatWpfLibrary.Domain.Util.Logger;
 using System.Reflection;
 using ChatWpfLibrary.Connectors;
 using static ChatWpfLibrary.Connectors.DelegateClass;
-using static ChatWpfLibrary.Domain.Util.MessageHelper;
 using System.Linq;
 using System.Windows;
-using Zallevel.Contents.GUI.MsgDialog;
 using ChatWpfLibrary.ViewModels;
 using ChatWpfLibrary.Domain.Models;
-using ChatWpfLibrary.Presenters;
-using ChatWpfLibrary.Domain.NotiEvents;
 using System.IO;
 using System.Windows.Threading;
 
@@ -39,7 +35,7 @@ namespace ChatWpfLibrary.Domain.Util
         /// Read(key)
         /// Read(key, section = null)
         /// </summary>
-        public static string Read(string Key, string Section = null)
+        public static string Read(string key, string header = null)
         {
             D("Read data from .ini", LoggerName);
             D("PathIniFile   location : " + PathIniFile, LoggerName);
@@ -50,9 +46,9 @@ namespace ChatWpfLibrary.Domain.Util
             if (!FileExists(System.IO.Path.Combine(PathIniFile, FileName))) { E("File doesn't exists!", LoggerName); return null; }
 
             StringBuilder RetVal = new StringBuilder(255);
-            GetPrivateProfileString(Section ?? EXE, Key, "", RetVal, 255, System.IO.Path.Combine(PathIniFile, FileName));
+            GetPrivateProfileString(header ?? EXE, key, "", RetVal, 255, System.IO.Path.Combine(PathIniFile, FileName));
 
-            D("Key : " + Key + " Value : " + RetVal.ToString() + " Section : " + Section, LoggerName);
+            D("Key : " + key + " Value : " + RetVal.ToString() + " Section : " + header, LoggerName);
 
             return RetVal.ToString();
 
@@ -63,15 +59,15 @@ namespace ChatWpfLibrary.Domain.Util
         /// Write(Key, Value)
         /// Write(Key, Value, Section = null)
         /// </summary>
-        public static void Write(string Key, string Value, string Section = null)
+        public static void Write(string key, string value, string header = null)
         {
             D("Insert data Write .ini", LoggerName);
             D("Path : " + System.IO.Path.Combine(PathIniFile, FileName), LoggerName);
-            D("Key : " + Key + " Value : " + Value + " Section : " + Section, LoggerName);
+            D("Key : " + key + " Value : " + value + " Section : " + header, LoggerName);
 
             if (!FileExists(System.IO.Path.Combine(PathIniFile, FileName))) { E("File doesn't exists!", LoggerName); return; }
 
-            WritePrivateProfileString(Section ?? EXE, Key, Value, System.IO.Path.Combine(PathIniFile, FileName));
+            WritePrivateProfileString(header ?? EXE, key, value, System.IO.Path.Combine(PathIniFile, FileName));
             D("Inserted", LoggerName);
         }
 

@@ -1,8 +1,5 @@
 using ChatWpfLibrary.Connectors;
 using ChatWpfLibrary.ViewModels;
-using Zallevel.Contents.FileHelper;
-using Zallevel.Contents.GUI.MsgDialog;
-using NotificationLibrary;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,9 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using static ChatWpfLibrary.Connectors.DelegateClass;
 using static ChatWpfLibrary.Domain.Util.IniConfigurator;
-using static ChatWpfLibrary.Domain.Util.MessageHelper;
 using FlowDocument = System.Windows.Documents.FlowDocument;
-using MessageBox = Zallevel.Contents.GUI.MsgDialog.MessageBox;
 
 
 namespace ChatWpfLibrary.Domain.Util

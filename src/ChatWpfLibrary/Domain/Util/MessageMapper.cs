@@ -62,6 +62,13 @@ public class MessageMapper : IModelMapper<MessageEntity, MessageModel>
         };
     }
 
+    public MessageModel EntityToModel(MessageEntity entity, int portal_id)
+    {
+        MessageModel model = EntityToModel(entity);
+        model.portalID = portal_id;
+        return model;
+    }
+
     /// <summary>
     /// Models -> Entities
     /// </summary>

@@ -18,6 +18,7 @@ namespace ChatWpfLibrary.Domain.Util
 
         public void Dispose()
         {
+            Logger.D(TimerDescription + " : " + (DateTime.Now - dateTime).TotalMilliseconds + " ms", FileName);
         }
 
     }

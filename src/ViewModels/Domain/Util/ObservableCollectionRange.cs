@@ -1,7 +1,5 @@
 using ChatWpfLibrary.Connectors;
 using ChatWpfLibrary.Domain.Models;
-using ChatWpfLibrary.Features.Chatbot;
-using ChatWpfLibrary.Library;
 using ChatWpfLibrary.ViewModels;
 using System.Collections;
 using System.Collections.Specialized;

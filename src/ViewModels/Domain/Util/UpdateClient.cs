@@ -1,4 +1,4 @@
-using ChatWpfLibrary.Library.ThreadExtension;
+using System.IO;
 using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Net;

@@ -1,4 +1,3 @@
-using Emoji.Wpf;
 using ChatWpfLibrary.objects;
 using ChatWpfLibrary.ViewModels;
 using Microsoft.Win32;

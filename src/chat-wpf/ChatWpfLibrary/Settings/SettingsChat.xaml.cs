@@ -1,5 +1,4 @@
 using ChatWpfLibrary.Domain.Util;
-using ChatWpfLibrary.Util.Misc.User_Controls;
 using ChatWpfLibrary.ViewModels;
 using System;
 using System.Windows;

@@ -15,6 +15,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using ChatWpfLibrary.Connectors;
+using ChatWpfLibrary.Domain.Interfaces;
 using ChatWpfLibrary.Domain.Models;
 using ChatWpfLibrary.Domain.Repositories;
 using ChatWpfLibrary.Domain.Util;

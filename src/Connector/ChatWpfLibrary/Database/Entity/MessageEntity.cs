@@ -1,4 +1,3 @@
-using ChatWpfLibrary.Domain.Http.Models;
 using ChatWpfLibrary.ViewModels;
 using SQLite;
 

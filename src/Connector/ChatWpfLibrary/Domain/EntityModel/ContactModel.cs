@@ -1,6 +1,3 @@
-using ChatWpfLibrary.Culture;
-using ChatWpfLibrary.Domain.Http.Models;
-using ChatWpfLibrary.Infrastructure.Command;
 using ChatWpfLibrary.ViewModels;
 using System;
 using System.Collections.Generic;
