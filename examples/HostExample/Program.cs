@@ -10,7 +10,8 @@ namespace HostExample
 {
     /// <summary>
     /// Plays the host's part: makes the ini and the database the library reads, answers the library's calls
-    /// and opens one chat. A line typed in the console arrives in the chat as a message of the peer.
+    /// and opens one chat. A message sent in the chat is stored and marked delivered, a desktop notification opens
+    /// the chat when clicked, and a line typed in the console arrives in the chat as a message of the peer.
     /// </summary>
     public static class Program
     {
@@ -31,6 +32,13 @@ namespace HostExample
             SetDelegates();
 
             WindowsClass.OpenWindow("", IntPtr.Zero, ServerId, OwnerId, PeerId, OwnerName, OwnerId, ChatPath, OwnerId, "", 1, "Alice Rossi", 10 * 1024 * 1024);
+            // a click on the notification opens (or brings forward) the chat its json describes: every value a string
+            WindowsClass.ShowNotification("Bob Bianchi", "Hello from the notification", "", "BB", JsonSerializer.Serialize(new Dictionary<string, string>
+            {
+                ["token"] = "", ["filethumb"] = "", ["server_id"] = ServerId.ToString(), ["owner_id"] = OwnerId.ToString(),
+                ["peer_id"] = PeerId.ToString(), ["username"] = OwnerName, ["dbId"] = OwnerId.ToString(), ["chatPath"] = ChatPath,
+                ["portal_id"] = OwnerId.ToString(), ["addedContact"] = "1", ["fullName"] = "Alice Rossi", ["maxFileDimension"] = (10 * 1024 * 1024).ToString()
+            }));
 
             Console.WriteLine("Type a line: it arrives in the chat from " + PeerName + ". An empty line ends.");
             string line;
@@ -82,9 +90,10 @@ namespace HostExample
         }
 
         /// <summary>
-        /// Writes a message of the chat (a text, unless kind says else) with the next sn and returns the sn; parent_id is the sn it replies to, or -1
+        /// Writes a message of the chat (a text, unless kind says else) with the next sn and returns the sn; parent_id is the sn it replies to, or -1;
+        /// tag is the one the library gave a sent message, a new one when null
         /// </summary>
-        private static int AddMessage(int src_id, string text, int parent_id, int msg_flag, int kind = 0, string file_name = "")
+        private static int AddMessage(int src_id, string text, int parent_id, int msg_flag, int kind = 0, string file_name = "", string tag = null)
         {
             using (var db = new SQLiteConnection(DbPath))
             {
@@ -94,7 +103,7 @@ namespace HostExample
                     sn = sn,
                     src_id = src_id,
                     dst_id = src_id == OwnerId ? PeerId : OwnerId,
-                    tag = Guid.NewGuid().ToString(),
+                    tag = tag ?? Guid.NewGuid().ToString(),
                     msg = text,
                     kind = kind,
                     file_name = file_name,
@@ -112,13 +121,20 @@ namespace HostExample
         }
 
         /// <summary>
-        /// What the library calls on the host: here it is only printed
+        /// What the library calls on the host: printed; a sent message is stored and marked delivered, the contact list is answered
         /// </summary>
         private static void SetDelegates()
         {
             DelegateClass.SendObjectHandler = json =>
             {
                 Console.WriteLine("SendObject: " + json);
+                // type 0: a message the user sent (a MessageEntity with type); the host stores it with the next sn, delivered (flag 4)
+                if (JsonDocument.Parse(json).RootElement.GetProperty("type").GetInt32() == 0)
+                {
+                    MessageEntity sent = JsonSerializer.Deserialize<MessageEntity>(json);
+                    int sn = AddMessage(OwnerId, sent.msg, sent.parent_id ?? -1, 4, sent.kind, sent.file_name, sent.tag);
+                    WindowsClass.MessageReceived(OwnerId, PeerId, sn, Const.UPDATE_FLAG_MSG);
+                }
                 // type 2: the forward window asks for the contacts it may forward to
                 if (JsonDocument.Parse(json).RootElement.GetProperty("type").GetInt32() == 2)
                 {

@@ -42,6 +42,13 @@ namespace ChatWpfLibrary
                         new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
                     }
                     uiDispatcher = Dispatcher.CurrentDispatcher;
+                    // what escapes a handler is logged, not left to end the host
+                    uiDispatcher.UnhandledException += (sender, e) =>
+                    {
+                        Logger.E(e.Exception.Message, LOG_NAME);
+                        Logger.E(e.Exception.StackTrace, LOG_NAME);
+                        e.Handled = true;
+                    };
                     ready.Set();
                     Dispatcher.Run();
                 });
@@ -189,7 +196,9 @@ namespace ChatWpfLibrary
         }
 
         /// <summary>
-        /// Shows a desktop notification; clicking it opens the chat the json describes
+        /// Shows a desktop notification; clicking it opens (or brings forward) the chat the json describes.
+        /// json holds, all as strings: token, filethumb (base64 thumbnail or ""), server_id, owner_id, peer_id, username,
+        /// dbId, chatPath, portal_id, addedContact, fullName, maxFileDimension (the arguments of OpenWindow)
         /// </summary>
         public static void ShowNotification(string title, string message, string groupname, string initials, string json)
         {

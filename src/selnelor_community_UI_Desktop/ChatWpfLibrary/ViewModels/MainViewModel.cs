@@ -678,12 +678,14 @@ namespace ChatWpfLibrary.ViewModels
                         if (e.NewMessage.tag.Contains("$|$_Partecipation"))
                             AddCallCalendarInstruction(e.NewMessage.tag);
 
-                        Logger.D("Received a new message first: " + e.NewMessage.msg.Substring(0, 1));
+                        if (e.NewMessage.msg != null && e.NewMessage.msg.Length > 0)
+                            Logger.D("Received a new message first: " + e.NewMessage.msg.Substring(0, 1));
 
                         Logger.D("Status messages");
                         Logger.D("messages total count: " + messages.TotalCount().ToString());
                         Logger.D("messages total count internal list : " + messages.InternalCount().ToString());
-                        Logger.D("messages last max sn internal : " + messages.GetMaxInternalSN().ToString());
+                        if (messages.InternalCount() > 0)
+                            Logger.D("messages last max sn internal : " + messages.GetMaxInternalSN().ToString());
                         messages.AddAsync(e.NewMessage, MainWindow.MainDispatcher);
                         Logger.D("After add async");
 
