@@ -238,6 +238,9 @@ namespace ChatWpfLibrary.ViewModels
                         ChatManager.UpdateBackground(value, "");
                         ChatManager.updateSettings("Background_image", "");
                         break;
+                    case 4:
+                        ChatManager.UpdateBackground(value, ChatManager.BackgroundColor);
+                        break;
                     case 1:
                         ChatManager.UpdateBackground(value, ChatManager.PathImagesDictionary[0]);
                         ChatManager.updateSettings("Background_image", ChatManager.PathImagesDictionary[0]);

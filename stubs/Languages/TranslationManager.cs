@@ -1,5 +1,5 @@
 // Stand-in for the maker's Languages library: gives the string table of a culture.
-// English and Italian have their own tables; every other culture falls back to English.
+// Only English has a table: every culture (Arabic, or a number the ini holds that Culture does not name) gets it.
 // In the texts __SRC__ is the name of who did it and __DST__ the name of whom it was done to (or a number),
 // the caller replaces them.
 namespace Languages
@@ -48,59 +48,9 @@ namespace Languages
             { "other_changed", "__SRC__ changed the group name" }
         };
 
-        private static readonly Dictionary<string, string> italian = new Dictionary<string, string>
-        {
-            { "ricerca", "Cerca" },
-            { "impostazioni", "Impostazioni" },
-            { "gallery_picker", "Galleria" },
-            { "file_picker", "File" },
-            { "video_picker", "Video" },
-            { "contacts_picker", "Contatto" },
-            { "drag_drop", "Trascina qui i tuoi file" },
-            { "drag_drop_des", "Rilasciali per allegarli alla chat" },
-            { "send_file", "Vuoi inviare __DST__ file?" },
-            { "alert_dialog", "Attenzione" },
-            { "change_background", "Cambia sfondo" },
-            { "change_background_des", "Scegli il colore di sfondo della chat" },
-            { "change_bubble", "Cambia fumetti" },
-            { "change_bubble_des", "Scegli il colore dei tuoi messaggi e di quelli degli altri" },
-            { "change_header", "Cambia colore della cornice" },
-            { "chat_settings", "Impostazioni chat" },
-            { "send_buttons", "Tasti di invio" },
-            { "send_buttons_des", "Scegli i tasti che inviano un messaggio" },
-            { "promoted", "Hai nominato __DST__ amministratore" },
-            { "other_promoted_you", "__SRC__ ti ha nominato amministratore" },
-            { "other_promoted_other", "__SRC__ ha nominato __DST__ amministratore" },
-            { "created", "Hai creato il gruppo" },
-            { "other_created", "__SRC__ ha creato il gruppo" },
-            { "added", "Hai aggiunto __DST__" },
-            { "other_added_you", "__SRC__ ti ha aggiunto" },
-            { "other_added_other", "__SRC__ ha aggiunto __DST__" },
-            { "remove_adm", "Hai rimosso __DST__ dagli amministratori" },
-            { "other_removed_adm", "__SRC__ ti ha rimosso dagli amministratori" },
-            { "other_removed_adm_other", "__SRC__ ha rimosso __DST__ dagli amministratori" },
-            { "deleted", "Hai eliminato il gruppo" },
-            { "other_deleted", "__SRC__ ha eliminato il gruppo" },
-            { "removed", "Hai rimosso __DST__" },
-            { "other_removed_you", "__SRC__ ti ha rimosso" },
-            { "other_removed_other", "__SRC__ ha rimosso __DST__" },
-            { "left", "Hai abbandonato il gruppo" },
-            { "other_left", "__SRC__ ha abbandonato il gruppo" },
-            { "changed", "Hai cambiato il nome del gruppo" },
-            { "other_changed", "__SRC__ ha cambiato il nome del gruppo" }
-        };
-
-        private static readonly Dictionary<Culture, Dictionary<string, string>> tables = new Dictionary<Culture, Dictionary<string, string>>
-        {
-            { Culture.ENGLISH, english },
-            { Culture.ITALIAN, italian }
-        };
-
         public static Language GetLanguage(Culture culture)
         {
-            if (!tables.TryGetValue(culture, out Dictionary<string, string> strings))
-                strings = english;
-            return new Language(strings);
+            return new Language(english);
         }
     }
 }

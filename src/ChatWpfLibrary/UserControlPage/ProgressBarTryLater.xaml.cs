@@ -82,7 +82,7 @@ namespace ChatWpfLibrary
             };
             Storyboard.SetTarget(animation, progress);
             Storyboard.SetTargetProperty(animation, new PropertyPath(RangeBase.ValueProperty));
-            storyboard = new Storyboard();
+            storyboard ??= new Storyboard();
             storyboard.Children.Add(animation);
             storyboard.Begin();
         }

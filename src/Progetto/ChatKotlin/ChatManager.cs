@@ -1,3 +1,4 @@
+using NotificationLibrary;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -1,5 +1,6 @@
 using ChatWpfLibrary.Connectors;
 using ChatWpfLibrary.ViewModels;
+using NotificationLibrary;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,3 +1,4 @@
+using Emoji.Wpf;
 using ChatWpfLibrary.objects;
 using ChatWpfLibrary.ViewModels;
 using Microsoft.Win32;
