@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 using ChatWpfLibrary.Connectors;
 using ChatWpfLibrary.Domain.Models;
@@ -34,7 +37,6 @@ namespace ChatWpfLibrary
         private readonly string openJson;
         private ScrollViewer scroll;
         private bool atBottom = true;
-        private bool historyEnd;
         private bool loaded;
         private bool closed;
 
@@ -62,7 +64,6 @@ namespace ChatWpfLibrary
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            viewModel.updateUnread();
             if (viewModel.FromNotification)
             {
                 Activate();
@@ -181,6 +182,7 @@ namespace ChatWpfLibrary
             if (type == -1 && !loaded && messages.Count > 0)
             {
                 loaded = true;
+                viewModel.updateUnread();
                 SearchFromJson(openJson);
             }
         }
@@ -207,12 +209,12 @@ namespace ChatWpfLibrary
             }
             scroll = scrollViewer;
             viewModel.scroll = scrollViewer;
-            if (e.ExtentHeightChange != 0 || e.ViewportHeightChange != 0 || e.VerticalChange == 0)
+            if (e.ExtentHeightChange != 0 || e.VerticalChange == 0)
             {
                 return;
             }
             atBottom = scrollViewer.VerticalOffset >= scrollViewer.ScrollableHeight - 1;
-            if (scrollViewer.VerticalOffset == 0 && e.VerticalChange < 0 && !historyEnd)
+            if (scrollViewer.VerticalOffset == 0 && e.VerticalChange < 0)
             {
                 viewModel.LoadNewMessages(MessageList, ShowLoadingOlder, EndOfHistory);
             }
@@ -244,7 +246,6 @@ namespace ChatWpfLibrary
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                historyEnd = true;
                 LoadingOlder.Visibility = Visibility.Collapsed;
             }));
         }
@@ -264,8 +265,9 @@ namespace ChatWpfLibrary
 
         private void DateScrollBar_Scroll(object sender, ScrollEventArgs e)
         {
-            if (e.ScrollEventType == ScrollEventType.EndScroll)
+            if (e.ScrollEventType != ScrollEventType.ThumbTrack)
             {
+                viewModel.ManageDatePanel(e.NewValue / DateScrollBar.Maximum, DateScrollBar, DateText, DatePanel);
                 DatePanel.Visibility = Visibility.Collapsed;
                 viewModel.GotToLastTupleScrolled(Dispatcher);
                 return;
@@ -301,6 +303,17 @@ namespace ChatWpfLibrary
         private void CalendarClose_Click(object sender, RoutedEventArgs e)
         {
             CalendarPanel.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// A day was chosen (the view model's handler of its border jumps there): close the calendar
+        /// </summary>
+        private void CalendarGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (CalendarGrid.Children.OfType<Border>().Any(day => day.Tag is DateTime && day.IsMouseOver))
+            {
+                CalendarPanel.Visibility = Visibility.Collapsed;
+            }
         }
 
         #endregion
@@ -413,8 +426,8 @@ namespace ChatWpfLibrary
 
         private void Select_Click(object sender, RoutedEventArgs e)
         {
-            viewModel.selectionModeEnable = true;
             viewModel.MessageSelected(new List<MessageModel> { MessageOf(sender) }, removeItemSelection: false);
+            viewModel.selectionModeEnable = true;
             viewModel.SetForwardTitle();
         }
 
@@ -586,5 +599,22 @@ namespace ChatWpfLibrary
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Background of a text message: highlighted when its text holds the searched text (case-insensitive, as the search)
+    /// </summary>
+    public class MatchedTextConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            return values[0] is string text && values[1] is string matched && matched.Length > 0 && text.Contains(matched, StringComparison.OrdinalIgnoreCase)
+                ? new SolidColorBrush(Color.FromArgb(0x66, 0xFF, 0xD5, 0x4F)) : Brushes.Transparent;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
