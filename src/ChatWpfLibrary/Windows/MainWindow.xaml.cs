@@ -265,15 +265,15 @@ namespace ChatWpfLibrary
 
         private void DateScrollBar_Scroll(object sender, ScrollEventArgs e)
         {
+            viewModel.ManageDatePanel(e.NewValue / DateScrollBar.Maximum, DateScrollBar, DateText, DatePanel);
+            // a thumb drag ends with EndScroll; a click on the track or an arrow moves at once
             if (e.ScrollEventType != ScrollEventType.ThumbTrack)
             {
-                viewModel.ManageDatePanel(e.NewValue / DateScrollBar.Maximum, DateScrollBar, DateText, DatePanel);
                 DatePanel.Visibility = Visibility.Collapsed;
                 viewModel.GotToLastTupleScrolled(Dispatcher);
                 return;
             }
             DatePanel.Visibility = Visibility.Visible;
-            viewModel.ManageDatePanel(e.NewValue / DateScrollBar.Maximum, DateScrollBar, DateText, DatePanel);
         }
 
         #endregion
