@@ -19,6 +19,15 @@ namespace ChatWpfLibrary.Tests
 
             var missing = new VCardReader(Path.Combine(TestFolder.Root, "missing.vcf")).GetContact();
             Assert.Equal(("", "", null), (missing.FormattedName, missing.Telephone, missing.Image));
+
+            // vCard 2.1 as phones export it: a quoted-printable name with a soft line break, and a card with N but no FN
+            File.WriteAllText(path, "BEGIN:VCARD\r\nVERSION:2.1\r\nFN;CHARSET=UTF-8;ENCODING=QUOTED-PRINTABLE:Jos=C3=A9 =\r\nN=C3=A8\r\n"
+                + "TEL;CELL:+39 333 1111111\r\nEND:VCARD\r\n");
+            var quoted = new VCardReader(path).GetContact();
+            Assert.Equal(("José Nè", "+39 333 1111111"), (quoted.FormattedName, quoted.Telephone));
+
+            File.WriteAllText(path, "BEGIN:VCARD\r\nVERSION:2.1\r\nN:Rossi;Anna;;;\r\nTEL;CELL:+39 333 2222222\r\nEND:VCARD\r\n");
+            Assert.Equal("Anna Rossi", new VCardReader(path).GetContact().FormattedName);
         }
 
         [Fact]

@@ -424,8 +424,12 @@ namespace ChatWpfLibrary
             {
                 return;
             }
-            string path = viewModel.GetFilePathFromTAG(MessageOf(sender).tag);
-            if (MessageModelUtil.ExistingFile(path))
+            MessageModel message = MessageOf(sender);
+            string path = message.kind == MessageModel.POSITION_TYPE ? message.geopos_poslink : viewModel.GetFilePathFromTAG(message.tag);
+            // the link of a position is opened only when it is a web address
+            if (message.kind == MessageModel.POSITION_TYPE
+                ? Uri.TryCreate(path, UriKind.Absolute, out Uri link) && (link.Scheme == Uri.UriSchemeHttps || link.Scheme == Uri.UriSchemeHttp)
+                : MessageModelUtil.ExistingFile(path))
             {
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }

@@ -6,7 +6,7 @@ namespace ChatWpfLibrary.objects
     public class ContactInfo
     {
         /// <summary>
-        /// FN of the card
+        /// FN of the card, else the given and family name of its N
         /// </summary>
         public string FormattedName { get; set; } = "";
 

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
 namespace ChatWpfLibrary.objects
 {
     /// <summary>
-    /// Reads the name, the first telephone and the photo of a .vcf file (vCard 2.1, 3.0 and 4.0)
+    /// Reads the name (FN, else given and family name of N), the first telephone and the photo of a .vcf file (vCard 2.1, 3.0 and 4.0)
     /// </summary>
     public class VCardReader
     {
@@ -32,6 +33,7 @@ namespace ChatWpfLibrary.objects
             }
 
             bool hasTelephone = false;
+            string structuredName = null;
             foreach (var line in Unfold(text))
             {
                 int colon = line.IndexOf(':');
@@ -44,6 +46,10 @@ namespace ChatWpfLibrary.objects
                 var parameters = line.Substring(0, colon).Split(';');
                 var name = parameters[0].Substring(parameters[0].LastIndexOf('.') + 1).ToUpperInvariant();
                 var value = line.Substring(colon + 1);
+                if (IsQuotedPrintable(line))
+                {
+                    value = DecodeQuotedPrintable(parameters, value);
+                }
 
                 if (name == "END" && value.Trim().ToUpperInvariant() == "VCARD")
                 {
@@ -52,6 +58,10 @@ namespace ChatWpfLibrary.objects
                 else if (name == "FN")
                 {
                     contact.FormattedName = Unescape(value);
+                }
+                else if (name == "N")
+                {
+                    structuredName = value;
                 }
                 else if (name == "TEL" && !hasTelephone)
                 {
@@ -64,18 +74,31 @@ namespace ChatWpfLibrary.objects
                 }
             }
 
+            if (contact.FormattedName.Length == 0 && structuredName != null)
+            {
+                // N is "family;given;additional;prefixes;suffixes": the name is "given family"
+                var names = structuredName.Split(';');
+                contact.FormattedName = (names.Length > 1 ? Unescape(names[1]) + " " + Unescape(names[0]) : Unescape(names[0])).Trim();
+            }
+
             return contact;
         }
 
         /// <summary>
-        /// The logical lines of the card: a line that starts with a space or a tab continues the one before it
+        /// The logical lines of the card: a line that starts with a space or a tab continues the one before it,
+        /// and so does any line after a quoted-printable one that ends with "=" (a soft line break, vCard 2.1)
         /// </summary>
         private static List<string> Unfold(string text)
         {
             var lines = new List<string>();
             foreach (var line in text.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n'))
             {
-                if (line.Length > 0 && (line[0] == ' ' || line[0] == '\t') && lines.Count > 0)
+                var last = lines.Count > 0 ? lines[lines.Count - 1] : "";
+                if (last.EndsWith("=") && IsQuotedPrintable(last))
+                {
+                    lines[lines.Count - 1] = last.Substring(0, last.Length - 1) + line;
+                }
+                else if (line.Length > 0 && (line[0] == ' ' || line[0] == '\t') && lines.Count > 0)
                 {
                     lines[lines.Count - 1] += line.Substring(1);
                 }
@@ -128,6 +151,53 @@ namespace ChatWpfLibrary.objects
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The parameters of the line (before its first ":") ask for quoted-printable: ENCODING=QUOTED-PRINTABLE or QUOTED-PRINTABLE (vCard 2.1)
+        /// </summary>
+        private static bool IsQuotedPrintable(string line)
+        {
+            int colon = line.IndexOf(':');
+            return colon > 0 && line.Substring(0, colon).ToUpperInvariant().Contains("QUOTED-PRINTABLE");
+        }
+
+        /// <summary>
+        /// A quoted-printable value: "=XX" is the byte XX of the text in the card's CHARSET (UTF-8 when it has none or one not known)
+        /// </summary>
+        private static string DecodeQuotedPrintable(string[] parameters, string value)
+        {
+            Encoding encoding = Encoding.UTF8;
+            for (int i = 1; i < parameters.Length; i++)
+            {
+                var parameter = parameters[i].Trim();
+                if (parameter.StartsWith("CHARSET=", StringComparison.OrdinalIgnoreCase))
+                {
+                    try
+                    {
+                        var charset = parameter.Substring(8);
+                        encoding = CodePagesEncodingProvider.Instance.GetEncoding(charset) ?? Encoding.GetEncoding(charset);
+                    }
+                    catch (ArgumentException)
+                    {
+                    }
+                }
+            }
+
+            var bytes = new List<byte>();
+            for (int i = 0; i < value.Length; i++)
+            {
+                if (value[i] == '=' && i + 2 < value.Length && byte.TryParse(value.Substring(i + 1, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out byte b))
+                {
+                    bytes.Add(b);
+                    i += 2;
+                }
+                else
+                {
+                    bytes.AddRange(encoding.GetBytes(value[i].ToString()));
+                }
+            }
+            return encoding.GetString(bytes.ToArray());
         }
 
         /// <summary>

@@ -162,6 +162,14 @@ namespace ChatWpfLibrary.Domain.Models
             Logger.D(this.file_name);
             SetMainImage();
             this.DownloadFileButton = Visibility.Collapsed;
+            if (kind == CONTACT_TYPE)
+            {
+                // the .vcf is local now: read it again
+                contact = null;
+                OnPropertyChanged("ContactName");
+                OnPropertyChanged("ContactPhone");
+                OnPropertyChanged("ContactImage");
+            }
         }
 
         private async void SetMainImage()
@@ -754,7 +762,7 @@ namespace ChatWpfLibrary.Domain.Models
         public System.Windows.Controls.MediaElement media;
 
         public string ContactName
-        { get { return this.contact.FormattedName; } }
+        { get { return string.IsNullOrEmpty(this.contact.FormattedName) ? this.GetContactName : this.contact.FormattedName; } }
 
         public string ContactPhone
         { get { return this.contact.Telephone; } }
@@ -1134,6 +1142,7 @@ namespace ChatWpfLibrary.Domain.Models
 
         private News news_object;
         private UpdateClient updateclient;
+        private bool newsDownloading;
 
         public void setNews(string title, string sub, string des, List<string> list, string imagePath = null, int version = -1)
         {
@@ -1156,6 +1165,11 @@ namespace ChatWpfLibrary.Domain.Models
 
         private void NewsDownloadAndInstallCliked(string info)
         {
+            if (newsDownloading)
+            {
+                return;
+            }
+            newsDownloading = true;
             updateclient.UpdateDownload += updateDownloadProgressBar;
             updateclient.download_and_install();
         }
@@ -1164,6 +1178,7 @@ namespace ChatWpfLibrary.Domain.Models
         {
             Logger.D("Progress : " + perc);
             news_object.update_progress(perc);
+            newsDownloading = perc < 100;
         }
 
         public object NewsObject
