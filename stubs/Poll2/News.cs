@@ -53,11 +53,14 @@ namespace Poll2
 
         /// <summary>
         /// The image at imagePath (file path or URI), or null when there is none or it can't be loaded.
+        /// The caller passes the news line of the image, "-i " then the path.
         /// </summary>
         private static BitmapImage loadImage(string imagePath)
         {
             if (string.IsNullOrEmpty(imagePath))
                 return null;
+            if (imagePath.StartsWith("-i "))
+                imagePath = imagePath.Substring(3);
             try
             {
                 BitmapImage image = new BitmapImage();

@@ -144,7 +144,7 @@ public class CustomDataTemplateSelector : DataTemplateSelector
         {
             if (array[i].StartsWith("-i "))
             {
-                url = array[i].Substring(3);
+                url = array[i];
             }
             else
             {

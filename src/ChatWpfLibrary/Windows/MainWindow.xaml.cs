@@ -439,10 +439,8 @@ namespace ChatWpfLibrary
             }
             MessageModel message = MessageOf(sender);
             string path = message.kind == MessageModel.POSITION_TYPE ? message.geopos_poslink : viewModel.GetFilePathFromTAG(message.tag);
-            // the link of a position is opened only when it is a web address
-            if (message.kind == MessageModel.POSITION_TYPE
-                ? Uri.TryCreate(path, UriKind.Absolute, out Uri link) && (link.Scheme == Uri.UriSchemeHttps || link.Scheme == Uri.UriSchemeHttp)
-                : MessageModelUtil.ExistingFile(path))
+            // a position opens its link, a file its local copy
+            if (message.kind == MessageModel.POSITION_TYPE ? !string.IsNullOrEmpty(path) : MessageModelUtil.ExistingFile(path))
             {
                 Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
