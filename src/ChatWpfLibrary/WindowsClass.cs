@@ -60,20 +60,12 @@ namespace ChatWpfLibrary
             return uiDispatcher;
         }
 
+        /// <summary>
+        /// Queues the work on the UI thread; what it throws is logged by the dispatcher's UnhandledException handler
+        /// </summary>
         private static void Run(Action action)
         {
-            dispatcher.BeginInvoke(new Action(() =>
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Logger.E(e.Message, LOG_NAME);
-                    Logger.E(e.StackTrace, LOG_NAME);
-                }
-            }));
+            dispatcher.BeginInvoke(action);
         }
 
         private static void ForChat(int owner_id, int peer_id, Action<Chat> action)
