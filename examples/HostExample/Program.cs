@@ -128,15 +128,16 @@ namespace HostExample
             DelegateClass.SendObjectHandler = json =>
             {
                 Console.WriteLine("SendObject: " + json);
+                int type = JsonDocument.Parse(json).RootElement.GetProperty("type").GetInt32();
                 // type 0: a message the user sent (a MessageEntity with type); the host stores it with the next sn, delivered (flag 4)
-                if (JsonDocument.Parse(json).RootElement.GetProperty("type").GetInt32() == 0)
+                if (type == 0)
                 {
                     MessageEntity sent = JsonSerializer.Deserialize<MessageEntity>(json);
                     int sn = AddMessage(OwnerId, sent.msg, sent.parent_id ?? -1, 4, sent.kind, sent.file_name, sent.tag);
                     WindowsClass.MessageReceived(OwnerId, PeerId, sn, Const.UPDATE_FLAG_MSG);
                 }
                 // type 2: the forward window asks for the contacts it may forward to
-                if (JsonDocument.Parse(json).RootElement.GetProperty("type").GetInt32() == 2)
+                if (type == 2)
                 {
                     WindowsClass.ReceivedContactList(JsonSerializer.Serialize(new List<string> { PeerId.ToString() }));
                 }
