@@ -47,6 +47,10 @@ namespace ChatWpfLibrary.Tests
             var message = Messages.GetMessageEntity(245, 5, 1, 2);
             Assert.Equal(("needle again", "tag245"), (message.msg, message.tag));
             Assert.Null(Messages.GetMessageEntity(253, 5, 1, 2));
+
+            // the last sn of the conversation, -1 when it has none
+            Assert.Equal(252, Messages.GetLastSN(5, 1, 2));
+            Assert.Equal(-1, Messages.GetLastSN(5, 1, 4));
         }
 
         [Fact]
@@ -86,6 +90,9 @@ namespace ChatWpfLibrary.Tests
         {
             // carol (254), bob (252), dave (none); erin is eliminated, contact 2 of owner 9 is not ours
             Assert.Equal(new[] { 3, 2, 4 }, Contacts.GetContactEntitiesOrderByMaxSN(1, 5).Select(c => c.dbid));
+
+            // two conversations whose latest messages have the same sn
+            Assert.Equal(new[] { 2, 3 }, Contacts.GetContactEntitiesOrderByMaxSN(7, 5).Select(c => c.dbid).Order());
         }
 
         [Fact]

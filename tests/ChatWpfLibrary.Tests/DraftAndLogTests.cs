@@ -34,6 +34,30 @@ namespace ChatWpfLibrary.Tests
         }
 
         [Fact]
+        public void Logger_GoesOnWhenTheDayLogCannotBeWrittenOrTheFolderIsMissing()
+        {
+            string logPath = Logger.LOG_PATH;
+            Logger.LOG_PATH = Path.Combine(TestFolder.Root, "locked");
+            try
+            {
+                Directory.CreateDirectory(LogFile("ALog")); // a folder where the day log goes
+                Logger.W("disk full", "LockedTest");
+                Assert.Contains("| WRG |disk full", File.ReadAllText(LogFile("CHATLockedTest")));
+            }
+            finally
+            {
+                Logger.LOG_PATH = logPath;
+            }
+
+            // clearing the logs when the folder is already gone (the test fails if ClearLog throws)
+            if (Directory.Exists(Logger.LOG_PATH))
+            {
+                Directory.Delete(Logger.LOG_PATH, true);
+            }
+            Logger.ClearLog();
+        }
+
+        [Fact]
         public void Timer_LogsItsDescriptionAndTime()
         {
             using (new ChatWpfLibrary.Domain.Util.Timer("TimerTest", "load page"))

@@ -55,6 +55,14 @@ namespace ChatWpfLibrary.Tests
 
             Assert.Equal(7, CurrentUserInfo.Instance.GetInfo(child).owner_id);
             Assert.Same(CurrentUserInfo.Instance.GetInfo(parent), CurrentUserInfo.Instance.GetInfo(child));
+
+            // nested: the grandchild is registered under the child before the top parent is confirmed
+            object top = new object(), middle = new object(), bottom = new object();
+            CurrentUserInfo.test = new UserData(8);
+            CurrentUserInfo.Instance.SetTest(top, middle);
+            CurrentUserInfo.Instance.SetTest(middle, bottom);
+            CurrentUserInfo.Instance.SetTestSingle(top);
+            Assert.Equal(new[] { 8, 8 }, new[] { middle, bottom }.Select(o => CurrentUserInfo.Instance.GetInfo(o).owner_id));
         }
 
         [Theory]

@@ -30,8 +30,8 @@ namespace ChatWpfLibrary.Tests
         /// <summary>
         /// Owner 1 talks with peer 2 (server 5): sn 0..250, then two empty text rows (251, 252).
         /// "needle" is in the texts 30, 120, 245 and in the file name 240; sn 200 is a file whose msg says "needle".
-        /// Other conversations: owner 9 / peer 2 (253), owner 1 / peer 3 (254), owner 1 / peer 5 (255).
-        /// Contacts of owner 1: bob (2), carol (3), dave (4, no message), erin (5, eliminated); owner 9 has its own contact 2.
+        /// Other conversations: owner 9 / peer 2 (253), owner 1 / peer 3 (254), owner 1 / peer 5 (255), owner 7 / peers 2 and 3 (both sn 1).
+        /// Contacts of owner 1: bob (2), carol (3), dave (4, no message), erin (5, eliminated); owner 9 has its own contact 2, owner 7 has 2 and 3.
         /// </summary>
         private static void CreateDatabase(string path)
         {
@@ -53,6 +53,8 @@ namespace ChatWpfLibrary.Tests
             messages.Add(Message(9, 2, 253, "needle of another owner"));
             messages.Add(Message(1, 3, 254, "needle to another peer"));
             messages.Add(Message(1, 5, 255, "to an eliminated contact"));
+            messages.Add(Message(7, 2, 1, "first message"));
+            messages.Add(Message(7, 3, 1, "first message"));
 
             using var conn = new SQLiteConnection(path);
             conn.CreateTable<MessageEntity>();
@@ -65,6 +67,8 @@ namespace ChatWpfLibrary.Tests
                 new ContactEntity { owner_id = 1, dbid = 3, username = "carol" },
                 new ContactEntity { owner_id = 1, dbid = 4, username = "dave" },
                 new ContactEntity { owner_id = 1, dbid = 5, username = "erin", eliminated = 1 },
+                new ContactEntity { owner_id = 7, dbid = 2, username = "frank" },
+                new ContactEntity { owner_id = 7, dbid = 3, username = "grace" },
             });
         }
 

@@ -38,10 +38,11 @@ namespace ChatWpfLibrary.Connectors
 					if (!SenderReferenceDictionary.ContainsKey(parent))
 					{
 						SenderReferenceDictionary[parent] = CurrentUserInfo.test;
+						SenderReferenceDictionary[child] = CurrentUserInfo.test;
 					}
 					else
 					{
-						SenderReferenceDictionary.Add(child, SenderReferenceDictionary[parent]);
+						SenderReferenceDictionary[child] = SenderReferenceDictionary[parent];
 					}
 				}
 			});

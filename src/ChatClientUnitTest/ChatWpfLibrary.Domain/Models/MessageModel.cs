@@ -44,6 +44,9 @@ namespace ChatWpfLibrary.Domain.Models
 
         public void MainViewModelDependency(IMainViewModel ImainViewModel)
         {
+            // registered once for each view model, however often the list hands the message on
+            this.ImainViewModel?.deregisterMatchedStringAction(this.SearchChanged);
+            this.ImainViewModel?.deregisterSelectionModeAction(this.SelectionChanged);
             this.ImainViewModel = ImainViewModel;
             ImainViewModel.registerMatchedStringAction(this.SearchChanged);
             ImainViewModel.registerSelectionModeAction(this.SelectionChanged);
@@ -848,7 +851,7 @@ namespace ChatWpfLibrary.Domain.Models
         {
             get
             {
-                if (this.parent_id != -1 && ReplyMessage == null)
+                if ((this.parent_id ?? -1) != -1 && ReplyMessage == null && _titleReply == "")
                 {
                     GetSingleMessage(this.parent_id ?? -1);
                     return _titleReply;
@@ -1197,6 +1200,8 @@ namespace ChatWpfLibrary.Domain.Models
         {
             this.TextToShow = "";
 
+            ImainViewModel?.deregisterMatchedStringAction(this.SearchChanged);
+            ImainViewModel?.deregisterSelectionModeAction(this.SelectionChanged);
             SearchChanged -= OnSearchChanged;
             SearchChanged = null;
             _contact = null;            

@@ -71,7 +71,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 						List<ChatWpfLibrary.Domain.Models.MessageEntity> queryForContact = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(queryL, owner_id, contact.dbid);
 						if (queryForContact != null && queryForContact.Count > 0)
 						{
-							dict.Add(queryForContact.First().sn, contact);
+							dict[queryForContact.First().sn] = contact;
 						}
 						else
 						{

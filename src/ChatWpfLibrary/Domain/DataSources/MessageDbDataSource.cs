@@ -245,7 +245,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 				int res;
 				using (var conn = new SQLiteConnection(connectionString))
 				{
-					res = conn.Table<ChatWpfLibrary.Domain.Models.MessageEntity>().Where(m => (m.owner_id == owner_id && m.peer_id == peer_id)).Where(m => m.server_id == server_id).Max(m => m.sn);
+					res = conn.Table<ChatWpfLibrary.Domain.Models.MessageEntity>().Where(m => (m.owner_id == owner_id && m.peer_id == peer_id)).Where(m => m.server_id == server_id).Max(m => (int?)m.sn) ?? -1;
 				}
 				return res;
 			}

@@ -96,8 +96,12 @@ namespace ChatWpfLibrary.Domain.Util
                 }
                 catch (Exception ex)
                 {
-                    E(ex.Message, null);
-                    E(ex.StackTrace, null);
+                    // the day log gets what the named log could not write; a failing day log is not logged again through itself
+                    if (fileName != null)
+                    {
+                        E(ex.Message, null);
+                        E(ex.StackTrace, null);
+                    }
                 }
             }
         }
@@ -249,7 +253,15 @@ namespace ChatWpfLibrary.Domain.Util
         {
             await Task.Run(() =>
             {
-                Directory.Delete(LOG_PATH, true);
+                try
+                {
+                    Directory.Delete(LOG_PATH, true);
+                }
+                catch (Exception ex)
+                {
+                    E(ex.Message, null);
+                    E(ex.StackTrace, null);
+                }
             });
         }
 

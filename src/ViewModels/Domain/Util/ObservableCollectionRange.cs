@@ -124,15 +124,17 @@ namespace ChatWpfLibrary.Domain.Util
             }));
         }
 
-        private async void UpdateTotalList(List<T> items)
+        // Ends before the caller goes on, which changes items and reads TotalList right after.
+        // TotalList is replaced here, not changed in place, so a reader going through the old one is not disturbed.
+        private void UpdateTotalList(List<T> items)
         {
-            await Task.Run(() =>
+            Task.Run(() =>
             {
                 lock (LockGlobalList)
                 {
                     try
                     {
-                        TotalList.InsertRange(0, items);
+                        TotalList = items.Concat(TotalList).ToList();
                         items?.ForEach(msg =>
                         {
                             if (msg.GetType() == typeof(MessageModel))
@@ -150,7 +152,7 @@ namespace ChatWpfLibrary.Domain.Util
                     }
                 }
             }
-            );
+            ).Wait();
         }
 
 
@@ -550,9 +552,9 @@ namespace ChatWpfLibrary.Domain.Util
                     return;
                 }
 
-                if (TotalList.Last().Equals(InternalList.Last()))
+                if (IsToTheBottom())
                 {
-                    if ((item as MessageModel).sn != (InternalList.Last() as MessageModel).sn || (((item as MessageModel).sn == -1 && -1 == (InternalList.Last() as MessageModel).sn)))
+                    if ((item as MessageModel).sn != (InternalList.LastOrDefault() as MessageModel)?.sn || (((item as MessageModel).sn == -1 && -1 == (InternalList.Last() as MessageModel).sn)))
                     {
                         InternalList.Add(item);
                         UpdateChanges(dispatcher, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, InternalList.Count - 1),2, "Add async");
@@ -645,7 +647,10 @@ namespace ChatWpfLibrary.Domain.Util
 
         public bool Remove(T item)
         {
-            TotalList.Remove(item);
+            lock (LockGlobalList)
+            {
+                TotalList.Remove(item);
+            }
             InternalList.Remove(item);
             if (dispatcher != null)
             {

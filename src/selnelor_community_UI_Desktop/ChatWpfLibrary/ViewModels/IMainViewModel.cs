@@ -14,6 +14,8 @@ namespace ChatWpfLibrary.ViewModels
         Language GetLanguage();
         void registerMatchedStringAction(Action<string> actionToRegister);
         void registerSelectionModeAction(Action<bool> actionToRegister);
+        void deregisterMatchedStringAction(Action<string> actionToDeregister);
+        void deregisterSelectionModeAction(Action<bool> actionToDeregister);
         TimeZoneInfo GetTimeZone();
         int GetFontSize();
         int GetPersonalPeerID();

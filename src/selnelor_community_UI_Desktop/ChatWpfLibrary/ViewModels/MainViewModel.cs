@@ -754,16 +754,17 @@ namespace ChatWpfLibrary.ViewModels
 
         private void UpdateLastFlagDelivered(int sn)
         {
-            foreach (MessageModel msg in messages)
+            // from the newest down to the first one that was already delivered; one still loading (-1) or in error (-2) keeps its flag
+            foreach (MessageModel msg in messages.Reverse())
             {
                 var flag = msg.flag;
-                if (msg.sn < sn)
+                if (msg.sn < sn && flag >= 0)
                 {
                     if ((flag & 8) > 0 && (flag & 2) > 0)
                         msg.flag = 8;
                     else if((flag & 2) > 0)
                         msg.flag = 4;
-                    if ((msg.flag & 4) > 0 || (msg.flag & 8) > 0 && (msg.flag & 4) > 0)
+                    if ((flag & 4) > 0 || (flag & 8) > 0 && (flag & 4) > 0)
                         break;
                 }
             }
