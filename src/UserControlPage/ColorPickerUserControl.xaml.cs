@@ -99,12 +99,13 @@ namespace ChatWpfLibrary.UserControlPage
                 }
                 var locationFromScreen = border.TranslatePoint(new Point(0,0), this);
                 var x = Math.Max(locationFromScreen.X, Math.Min(position.X, locationFromScreen.X + border.ActualWidth - CircleFull.ActualWidth));
-                var y = Math.Max(locationFromScreen.Y, Math.Min(position.Y, locationFromScreen.Y + border.ActualHeight - CircleFull.ActualHeight));
+                var y = Math.Max(locationFromScreen.Y, Math.Min(position.Y, locationFromScreen.Y + border.ActualHeight - CircleFull.Height - 2));
                 Canvas.SetLeft(CircleFull, x);
                 Canvas.SetTop(CircleFull, y);
 
 
-                LastValidePoint = new Point(x, y);
+                // the palettes change colour only from left to right: the colour is read on their bottom row, which the marker never covers
+                LastValidePoint = new Point(x, locationFromScreen.Y + border.ActualHeight - 1);
                 getScrColor(LastValidePoint, type);
             }
         }

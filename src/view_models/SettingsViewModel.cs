@@ -212,6 +212,8 @@ namespace ChatWpfLibrary.ViewModels
                     LogList.Add(log);
                 }
             }
+            OnPropertyChangedName("GlobalNumOfError");
+            OnPropertyChangedName("GlobalNumOfWarning");
         }
 
         public void ClearLog(object sender, RoutedEventArgs e)

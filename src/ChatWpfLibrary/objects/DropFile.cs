@@ -30,7 +30,7 @@ namespace ChatWpfLibrary.objects
             {
                 ImageFile = Imaging.CreateBitmapSourceFromHIcon(Icon.ExtractAssociatedIcon(path).Handle, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
             }
-            catch (FileNotFoundException e)
+            catch (Exception e) when (e is FileNotFoundException || e is ArgumentException)
             {
                 Console.WriteLine(e.Message);
 

@@ -355,12 +355,12 @@ internal class MediaPlayerSample : IDisposable
 
     private double getReaderPosition()
     {
-        return reader.CurrentTime.TotalMilliseconds;
+        return reader?.CurrentTime.TotalMilliseconds ?? 0;
     }
 
     private void setReaderPosition(TimeSpan value)
     {
-        reader.CurrentTime = value;
+        reader?.CurrentTime = value;
     }
 
     private void Slider_DragCompleted(object sender)
@@ -446,9 +446,9 @@ internal class MediaPlayerSample : IDisposable
 
     public void Dispose()
     {
-        wavePlayer.Dispose();
-        wavePlayer.Stop();
-        reader.Dispose();
-        reader.Close();
+        wavePlayer?.Dispose();
+        wavePlayer?.Stop();
+        reader?.Dispose();
+        reader?.Close();
     }
 }
