@@ -110,47 +110,14 @@ namespace ChatWpfLibrary.Connectors
 	{
 		public static void SendMessage(MessageModel msg)
 		{
-			DelegateClass.DelegateSendMessage handler = DelegateClass.SendMessageHandler;
-			int sn = msg.sn;
-			int src_id = msg.src_id;
-			int dst_id = msg.dst_id;
-			string tag = msg.tag;
-			string msg2 = msg.msg;
-			int kind = msg.kind;
-			string time_send = msg.time_send;
-			string time_deliv = msg.time_deliv;
-			string time_read = msg.time_read;
-			int msg_flag = msg.msg_flag;
-			int server_id = msg.server_id;
-			string geopos_lat = msg.geopos_lat;
-			string geopos_long = msg.geopos_long;
-			string geopos_elev = msg.geopos_elev;
-			string geopos_poslink = msg.geopos_poslink;
-			string geopos_thumb = msg.geopos_thumb;
-			string vcard_body = msg.vcard_body;
-			string file_name = msg.file_name;
-			string file_uid = msg.file_uid;
-			string file_size = msg.file_size;
-			string file_thumb = msg.file_thumb;
-			string file_upDate = msg.file_upDate;
-			string file_downDate = msg.file_downDate;
-			int? nullable = msg.msg_opt;
-			int msg_opt = ((nullable.HasValue) ? new int?(nullable.GetValueOrDefault()) : null) ?? -1;
-			string srcname = msg.srcname;
-			int owner_id = msg.owner_id;
-			nullable = msg.peer_id;
-			int peer_id = ((nullable.HasValue) ? new int?(nullable.GetValueOrDefault()) : null) ?? -1;
-			string dstname = msg.dstname;
-			nullable = msg.parent_id;
-			int parent_id = ((nullable.HasValue) ? new int?(nullable.GetValueOrDefault()) : null) ?? -1;
-			string msg3 = msg.msg2;
-			int portalID = msg.portalID;
-			handler(sn, src_id, dst_id, tag, msg2, kind, time_send, time_deliv, time_read, msg_flag, server_id, geopos_lat, geopos_long, geopos_elev, geopos_poslink, geopos_thumb, vcard_body, file_name, file_uid, file_size, file_thumb, file_upDate, file_downDate, msg_opt, srcname, owner_id, peer_id, dstname, parent_id, msg3, portalID);
+			DelegateClass.SendMessageHandler(msg.sn, msg.src_id, msg.dst_id, msg.tag, msg.msg, msg.kind, msg.time_send, msg.time_deliv, msg.time_read,
+				msg.msg_flag, msg.server_id, msg.geopos_lat, msg.geopos_long, msg.geopos_elev, msg.geopos_poslink, msg.geopos_thumb, msg.vcard_body,
+				msg.file_name, msg.file_uid, msg.file_size, msg.file_thumb, msg.file_upDate, msg.file_downDate, msg.msg_opt ?? -1, msg.srcname,
+				msg.owner_id, msg.peer_id ?? -1, msg.dstname, msg.parent_id ?? -1, msg.msg2, msg.portalID);
 		}
 		public static void SendObject(string jsonString)
 		{
-			DelegateClass.DelegateSendObject sendObjectHandler = DelegateClass.SendObjectHandler;
-			sendObjectHandler(jsonString);
+			DelegateClass.SendObjectHandler(jsonString);
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 
 		public List<ContactEntity> GetContactEntitiesFromAListOfId(int owner_id, List<int> listID)
 		{
-			SQLiteConnectionString connectionString = getConnectionStringTest();
+			SQLiteConnectionString connectionString = getConnectionString();
 			List<ContactEntity> listToReturn = new();
 			using (var conn = new SQLiteConnection(connectionString))
 			{
@@ -56,7 +56,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 		}
 		public List<ChatWpfLibrary.Domain.Models.ContactEntity> GetContactEntitiesOrderByMaxSN(int owner_id, int server_id)
 		{
-			SQLiteConnectionString connectionString = getConnectionStringTest();
+			SQLiteConnectionString connectionString = getConnectionString();
 			List<ChatWpfLibrary.Domain.Models.ContactEntity> list = new List<ChatWpfLibrary.Domain.Models.ContactEntity>();
 			using (var conn = new SQLiteConnection(connectionString))
 			{
@@ -93,7 +93,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 
 		public ContactEntity GetContactEntity(int owner_id, int peer_id)
 		{
-			SQLiteConnectionString connectionString = getConnectionStringTest();
+			SQLiteConnectionString connectionString = getConnectionString();
 			ContactEntity contactEntity = null;
 
 			using (var conn = new SQLiteConnection(connectionString))
@@ -103,7 +103,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 			return contactEntity;
 		}
 
-		private SQLiteConnectionString getConnectionStringTest()
+		private SQLiteConnectionString getConnectionString()
 		{
 			sqliteConnectionString ??= new SQLiteConnectionString(
 				databasePath: Const.LocalPath + sqlite_user_name,

@@ -116,7 +116,7 @@ namespace ChatWpfLibrary.Domain.DataSources
 				using (var conn = new SQLiteConnection(connectionString))
 				{
 					var query = @"SELECT * FROM t_msg WHERE owner_id = ? AND peer_id = ? AND NOT (msg = '' AND kind = 0) AND sn <= ( SELECT sn FROM t_msg WHERE owner_id = ? AND peer_id = ? AND sn < ? AND (LOWER(msg) LIKE ?) ORDER BY sn DESC LIMIT 1) ORDER BY sn DESC LIMIT ?";
-					List<ChatWpfLibrary.Domain.Models.MessageEntity> messageEntities = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(query, owner_id, peer_id, owner_id, peer_id, sn, "%" + text + "%", 100);
+					List<ChatWpfLibrary.Domain.Models.MessageEntity> messageEntities = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(query, owner_id, peer_id, owner_id, peer_id, sn, "%" + text + "%", Const.MAX_LIMIT_MESSSAGES);
 					if (messageEntities.Count >= 1)
 					{
 						return GetMessageEntitiesInRange(owner_id, peer_id, messageEntities.Last().sn, sn);
@@ -171,13 +171,13 @@ namespace ChatWpfLibrary.Domain.DataSources
 				using (var conn = new SQLiteConnection(connectionString))
 				{
 					var AboveQuery = @"SELECT * FROM t_msg WHERE owner_id = ? AND peer_id = ? AND NOT (msg = '' AND kind = 0) AND sn < ? ORDER BY sn DESC LIMIT ?";
-					var ABQuery = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(AboveQuery, owner_id, peer_id, minSN, 99);
+					var aboveMessages = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(AboveQuery, owner_id, peer_id, minSN, 99);
 
 					var Query = @"SELECT * FROM t_msg WHERE owner_id = ? AND peer_id = ? AND sn >= ? AND sn < ? AND NOT (msg = '' AND kind = 0) ORDER BY sn DESC";
 					List<ChatWpfLibrary.Domain.Models.MessageEntity> withoutABOVE = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(Query, owner_id, peer_id, minSN, maxSN);
 					if (withoutABOVE.Count > 0)
 					{
-						withoutABOVE.AddRange(ABQuery);
+						withoutABOVE.AddRange(aboveMessages);
 						dict = new SortedDictionary<int, ChatWpfLibrary.Domain.Models.MessageEntity>(withoutABOVE.ToDictionary(m => m.sn));
 					}
 				}
@@ -192,12 +192,12 @@ namespace ChatWpfLibrary.Domain.DataSources
 			using (var conn = new SQLiteConnection(connectionString))
 			{
 				var query = @"SELECT * FROM t_msg WHERE owner_id = ? AND peer_id = ? AND tag = ? AND NOT (msg = '' AND kind = 0) LIMIT 1";
-				List<ChatWpfLibrary.Domain.Models.MessageEntity> entity = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(query, owner_id, peer_id, tag);
-				if ((entity == null) || (entity.Count == 0))
+				List<ChatWpfLibrary.Domain.Models.MessageEntity> entities = conn.Query<ChatWpfLibrary.Domain.Models.MessageEntity>(query, owner_id, peer_id, tag);
+				if ((entities == null) || (entities.Count == 0))
 				{
 					return GetMessageEntities(owner_id, peer_id);
 				}
-				sn = entity.First().sn;
+				sn = entities.First().sn;
 			}
 			var ret = GetMessageEntitiesInRangeWithMargin(owner_id, peer_id, sn, int.MaxValue);
 			if (ret.Count < Const.MAX_LIMIT_MESSSAGES)
