@@ -86,14 +86,14 @@ namespace HostExample
             // a contact card: its .vcf file is in the chat folder of the peer
             Directory.CreateDirectory(ChatPath + PeerId);
             File.WriteAllText(ChatPath + PeerId + "\\bob.vcf", "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bob Bianchi\r\nTEL;TYPE=CELL:+39 333 1234567\r\nEND:VCARD\r\n");
-            AddMessage(PeerId, "", -1, 8, 3, "bob.vcf");
+            AddMessage(PeerId, "", -1, 8, MessageModel.CONTACT_TYPE, "bob.vcf");
         }
 
         /// <summary>
         /// Writes a message of the chat (a text, unless kind says else) with the next sn and returns the sn; parent_id is the sn it replies to, or -1;
         /// tag is the one the library gave a sent message, a new one when null
         /// </summary>
-        private static int AddMessage(int src_id, string text, int parent_id, int msg_flag, int kind = 0, string file_name = "", string tag = null)
+        private static int AddMessage(int src_id, string text, int parent_id, int msg_flag, int kind = MessageModel.TEXT_TYPE, string file_name = "", string tag = null)
         {
             using (var db = new SQLiteConnection(DbPath))
             {

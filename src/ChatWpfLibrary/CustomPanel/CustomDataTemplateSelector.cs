@@ -80,7 +80,7 @@ public class CustomDataTemplateSelector : DataTemplateSelector
             bool isOutgoing = messageModel.src_id != peer_id;
             switch (messageModel.kind)
             {
-                case 0:
+                case TYPE_MESSAGE_NORMAL:
                     if (messageModel.tag.EndsWith(Const.CUSTOM_MESSAGE_NEWS_TAG) && !Const.PRODUCTION && setNews(messageModel))
                     {
                         return news;
@@ -91,12 +91,12 @@ public class CustomDataTemplateSelector : DataTemplateSelector
                     }
 
                     return getTemplate(isOutgoing, personal, other);
-                case 2:
-                case 101:
+                case TYPE_MESSAGE_POSITION:
+                case TYPE_MESSAGE_IMAGE:
                     return getTemplate(isOutgoing, imagePersonal, imageOther);
-                case 3:
+                case TYPE_MESSAGE_CONTACT:
                     return getTemplate(isOutgoing, contactPersonal, contactOther);
-                case 103:
+                case TYPE_MESSAGE_AUDIO:
                     if (messageModel.file_name.EndsWith(".m4a"))
                     {
                         frameworkElement.Tag = messageModel;
@@ -105,17 +105,17 @@ public class CustomDataTemplateSelector : DataTemplateSelector
                     }
 
                     return getTemplate(isOutgoing, filePersonal, fileOther);
-                case 104:
+                case TYPE_MESSAGE_FILE:
                     return getTemplate(isOutgoing, filePersonal, fileOther);
-                case 102:
+                case TYPE_MESSAGE_VIDEO:
                     return getTemplate(isOutgoing, videoPersonal, videoOther);
-                case 20:
-                case 21:
-                case 22:
-                case 23:
-                case 24:
-                case 25:
-                case 26:
+                case COND_CHAT_KIND_ADDUSR:
+                case COND_CHAT_KIND_DELUSR:
+                case COND_CHAT_KIND_ADDADMIN:
+                case COND_CHAT_KIND_DELADMIN:
+                case COND_CHAT_KIND_ADDGRP:
+                case COND_CHAT_KIND_DELGRP:
+                case COND_CHAT_KIND_RENGRP:
                     return messageGroup;
             }
         }
@@ -130,32 +130,32 @@ public class CustomDataTemplateSelector : DataTemplateSelector
 
     private bool setNews(MessageModel message)
     {
-        string[] array = message.msg.Split("\r");
-        if (array.Length < 4)
+        string[] lines = message.msg.Split("\r");
+        if (lines.Length < 4)
         {
             return false;
         }
-        string image = array[0];
-        string titolo = array[1];
-        string testo = array[2];
+        string image = lines[0];
+        string titolo = lines[1];
+        string testo = lines[2];
         string url = null;
         List<string> firma = new List<string>();
-        for (int i = 3; i < array.Length - 1; i++)
+        for (int i = 3; i < lines.Length - 1; i++)
         {
-            if (array[i].StartsWith("-i "))
+            if (lines[i].StartsWith("-i "))
             {
-                url = array[i];
+                url = lines[i];
             }
             else
             {
-                firma.Add(array[i]);
+                firma.Add(lines[i]);
             }
         }
-        string[] array2 = message.tag.Split("|");
+        string[] tagParts = message.tag.Split("|");
         int peer_tag_news_id = -1;
-        if (array2.Length > 2)
+        if (tagParts.Length > 2)
         {
-            int.TryParse(array2[^2], out peer_tag_news_id);
+            int.TryParse(tagParts[^2], out peer_tag_news_id);
         }
         message.setNews(image, titolo, testo, firma, url, peer_tag_news_id);
         return true;
@@ -168,15 +168,15 @@ public class CustomDataTemplateSelector : DataTemplateSelector
         MessageModel message = frameworkElement.Tag as MessageModel;
         Image image = this.GetVisualChild<Image>(frameworkElement);
         AudioDownloadAnimation audioDownload = this.GetVisualChild<AudioDownloadAnimation>(frameworkElement);
-        TextBlock textBlock = this.GetVisualChild<TextBlock>(frameworkElement, "Progress_Text");
-        TextBlock textBlock2 = this.GetVisualChild<TextBlock>(frameworkElement, "Duration_Text");
-        TextBlock[] textBlock3 = new TextBlock[2] { textBlock, textBlock2 };
+        TextBlock progressText = this.GetVisualChild<TextBlock>(frameworkElement, "Progress_Text");
+        TextBlock durationText = this.GetVisualChild<TextBlock>(frameworkElement, "Duration_Text");
+        TextBlock[] timeTexts = new TextBlock[2] { progressText, durationText };
         Slider slider = this.GetVisualChild<Slider>(frameworkElement);
         try
         {
             string audioPathFromMsg = getAudioPathFromMsg(message);
             int file_size = (message.file_size.Equals("") ? ((int)new System.IO.FileInfo(audioPathFromMsg).Length) : int.Parse(message.file_size));
-            MediaPlayerSample mediaPlayerSample = new MediaPlayerSample(audioPathFromMsg, file_size, textBlock3, image, slider, message.src_id == owner_id, message.tag, peer_id, message.src_id, audioDownload);
+            MediaPlayerSample mediaPlayerSample = new MediaPlayerSample(audioPathFromMsg, file_size, timeTexts, image, slider, message.src_id == owner_id, message.tag, peer_id, message.src_id, audioDownload);
             Logger.D("Set callback");
             image.MouseLeftButtonUp += mediaPlayerSample.PlayStopButton_Click;
             message.ReInitAudio = mediaPlayerSample.ReInitAudio;

@@ -11,7 +11,7 @@ namespace ChatWpfLibrary.objects
     {
         public DropFile(string path)
         {
-            this.extension = 104;
+            this.extension = Domain.Models.MessageModel.FILE_TYPE;
             Init(path);
         }
 

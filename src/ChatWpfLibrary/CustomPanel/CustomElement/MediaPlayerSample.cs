@@ -41,9 +41,9 @@ internal class MediaPlayerSample : IDisposable
 
     private TimeSpan time;
 
-    private TextBlock textBlockDuration;
+    private TextBlock textBlockProgress;
 
-    private TextBlock textBlockValue;
+    private TextBlock textBlockDuration;
 
     private Image image;
 
@@ -72,8 +72,8 @@ internal class MediaPlayerSample : IDisposable
         Logger.D("File path internal - " + filePath);
         this.filePath = filePath;
         this.file_size = file_size;
-        textBlockDuration = textBlock[0];
-        textBlockValue = textBlock[1];
+        textBlockProgress = textBlock[0];
+        textBlockDuration = textBlock[1];
         this.image = image;
         this.slider = slider;
         this.isPersonal = isPersonal;
@@ -126,8 +126,8 @@ internal class MediaPlayerSample : IDisposable
     private void FileNotFound()
     {
         changeImageSource(start: false, error: true);
-        textBlockDuration.Text = "";
-        textBlockValue.Text = "File not found";
+        textBlockProgress.Text = "";
+        textBlockDuration.Text = "File not found";
     }
 
     private void AudioPlayable()
@@ -139,7 +139,7 @@ internal class MediaPlayerSample : IDisposable
         reader = new MediaFoundationReader(filePath);
         time = reader.TotalTime;
         slider.Maximum = (int)time.TotalMilliseconds;
-        textBlockValue.Text = getTiming((int)time.TotalSeconds);
+        textBlockDuration.Text = getTiming((int)time.TotalSeconds);
         wavePlayer.Init(reader);
         changeImageSource(start: false);
         playable = true;
@@ -150,14 +150,14 @@ internal class MediaPlayerSample : IDisposable
         Dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
         switch (TryOpenInputFile(filePath))
         {
-            case 1:
+            case (int)ModeAudioStatus.BUSY:
                 Logger.D("Audio BUSY");
                 Logger.D("File path :" + filePath);
                 UpdateFreeAudioMsgAsync();
                 image.Visibility = Visibility.Hidden;
                 audioDownload.Visibility = Visibility.Visible;
                 break;
-            case 0:
+            case (int)ModeAudioStatus.PLAYABLE:
                 Logger.D("Audio PLAYABLE");
                 Logger.D("File path :" + filePath);
                 image.Visibility = Visibility.Visible;
@@ -167,7 +167,7 @@ internal class MediaPlayerSample : IDisposable
                 }
                 AudioPlayable();
                 break;
-            case 2:
+            case (int)ModeAudioStatus.NOTEXISTS:
                 Logger.D("Audio NOTEXISTS");
                 Logger.D("File path :" + filePath);
                 FileNotFound();
@@ -235,13 +235,13 @@ internal class MediaPlayerSample : IDisposable
     {
         await Task.Run(delegate
         {
-            int num = 30;
-            for (FileInfo file = new FileInfo(filePath); IsFileLocked(file) && num > 0; num--)
+            int attemptsLeft = 30;
+            for (FileInfo file = new FileInfo(filePath); IsFileLocked(file) && attemptsLeft > 0; attemptsLeft--)
             {
                 Logger.D("loop UpdateFreeAudioMsgAsync");
                 Thread.Sleep(TimeSpan.FromSeconds(0.1));
             }
-            if (num > 0)
+            if (attemptsLeft > 0)
             {
                 MainWindow.MainDispatcher.BeginInvoke(DispatcherPriority.Input, (ThreadStart)delegate
                 {
@@ -256,7 +256,7 @@ internal class MediaPlayerSample : IDisposable
         if (IsFileLocked(new FileInfo(file)))
         {
             Logger.D("File is locked");
-            return File.Exists(file) ? 1 : 2;
+            return File.Exists(file) ? (int)ModeAudioStatus.BUSY : (int)ModeAudioStatus.NOTEXISTS;
         }
         bool isValid = false;
         try
@@ -275,9 +275,9 @@ internal class MediaPlayerSample : IDisposable
         Logger.D("Is valid ? " + isValid.ToString());
         if (!isValid)
         {
-            return 2;
+            return (int)ModeAudioStatus.NOTEXISTS;
         }
-        return 0;
+        return (int)ModeAudioStatus.PLAYABLE;
     }
 
     public void closeMediaPlayer()
@@ -408,7 +408,7 @@ internal class MediaPlayerSample : IDisposable
 
     private void setTextDuration(double duration, bool smooth)
     {
-        int num = (int)(duration / 1000.0);
+        int seconds = (int)(duration / 1000.0);
         if (!Dispatcher.CheckAccess())
         {
             Dispatcher.Invoke(delegate
@@ -428,7 +428,7 @@ internal class MediaPlayerSample : IDisposable
                 SliderExtension.SetPercentNotSmooth(slider, (int)duration);
             }
             Logger.D("setTextDuration - duration : " + duration.ToString());
-            textBlockDuration.Text = getTiming(num);
+            textBlockProgress.Text = getTiming(seconds);
         }
         catch (Exception ex)
         {
@@ -437,11 +437,11 @@ internal class MediaPlayerSample : IDisposable
         }
     }
 
-    private string getTiming(int duration)
+    private string getTiming(int totalSeconds)
     {
-        int num = duration / 60;
-        int num2 = duration % 60;
-        return ((num < 10) ? "0" : "") + num + ":" + ((num2 < 10) ? "0" : "") + num2;
+        int minutes = totalSeconds / 60;
+        int seconds = totalSeconds % 60;
+        return ((minutes < 10) ? "0" : "") + minutes + ":" + ((seconds < 10) ? "0" : "") + seconds;
     }
 
     public void Dispose()

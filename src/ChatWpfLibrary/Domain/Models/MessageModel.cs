@@ -100,8 +100,7 @@ namespace ChatWpfLibrary.Domain.Models
             {
                 var timeData = DateTimeOffset.ParseExact(time_send, "yyyy-MM-dd HH:mm:ss.fffZ", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
                 var timeZone = ImainViewModel != null ? ImainViewModel.GetTimeZone() : TimeZoneInfo.Local;
-                var time = TimeZoneInfo.ConvertTime(timeData, timeZone).ToString("t");
-                return time;
+                return TimeZoneInfo.ConvertTime(timeData, timeZone).ToString("t");
             }
         }
 
@@ -126,8 +125,7 @@ namespace ChatWpfLibrary.Domain.Models
             {
                 try
                 {
-                    var ret = (kind == 102) ? MessageModelUtil.GetTagVideo(this) : MessageModelUtil.GetTagInfo(this);
-                    return ret;
+                    return (kind == VIDEO_TYPE) ? MessageModelUtil.GetTagVideo(this) : MessageModelUtil.GetTagInfo(this);
                 }
                 catch (Exception ex)
                 {
@@ -151,8 +149,7 @@ namespace ChatWpfLibrary.Domain.Models
         {
             get
             {
-                string[] name = this.msg.Split("__>*?*<__");
-                return name[0];
+                return this.msg.Split("__>*?*<__")[0];
             }
 
         }
@@ -183,9 +180,7 @@ namespace ChatWpfLibrary.Domain.Models
                 {
                     Logger.D("> Set main image");
                     Logger.D(this.file_name);
-                    var ret = kind == 102 ? MessageModelUtil.GetMainImageVideo(false, false, this) : MessageModelUtil.GetMainImage(this);
-
-                    return ret;
+                    return kind == VIDEO_TYPE ? MessageModelUtil.GetMainImageVideo(false, false, this) : MessageModelUtil.GetMainImage(this);
                 }
                 catch (Exception e)
                 {
@@ -319,9 +314,8 @@ namespace ChatWpfLibrary.Domain.Models
                     if (!MessageModelUtil.ExistingFile(path))
                     {
                         DateTime time = DateTime.Parse(this.time_send);
-                        DateTime now = DateTime.Now;
 
-                        if (now.AddDays(-5.0) > time)
+                        if (DateTime.Now.AddDays(-5.0) > time)
                         {
                             _downloadFileButton = false;
 
@@ -394,7 +388,7 @@ namespace ChatWpfLibrary.Domain.Models
         {
             get
             {
-                if (kind == 104 && this.flag <= 0)
+                if (kind == FILE_TYPE && this.flag <= 0)
                 {
                     return Visibility.Visible;
                 }
@@ -468,8 +462,7 @@ namespace ChatWpfLibrary.Domain.Models
                 index++;
             }
 
-            string result = String.Format("{0} {1}", fileSize.ToString(), suffixes[index]);
-            return result;
+            return String.Format("{0} {1}", fileSize.ToString(), suffixes[index]);
         }
 
         public string FileSizeDescription
@@ -585,7 +578,7 @@ namespace ChatWpfLibrary.Domain.Models
         }
 
 
-        private string getStringGroup(string v1, string v2, string v3, string v4 = null, string v5 = null)
+        private string getStringGroup(string authorKey, string youKey, string otherKey, string leftKey = null, string otherLeftKey = null)
         {
 
             var isAuthor = this.src_id == ImainViewModel.GetPersonalPeerID();
@@ -599,27 +592,27 @@ namespace ChatWpfLibrary.Domain.Models
                 arrayInfo = new string[] { "0", "-", "-" };
             }
 
-            int idUpdater = -1;
-            int.TryParse(arrayInfo[0], out idUpdater);
+            int targetId = -1;
+            int.TryParse(arrayInfo[0], out targetId);
 
-            var updaterIsCurrentClient = idUpdater == ImainViewModel.GetPersonalPeerID() || v2.Equals(v3);
+            var targetIsCurrentClient = targetId == ImainViewModel.GetPersonalPeerID() || youKey.Equals(otherKey);
 
-            if (isAuthor && updaterIsCurrentClient && !string.IsNullOrEmpty(v4) && !string.IsNullOrEmpty(v5))
+            if (isAuthor && targetIsCurrentClient && !string.IsNullOrEmpty(leftKey) && !string.IsNullOrEmpty(otherLeftKey))
             {
-                return ImainViewModel.GetLanguage().GetString(v4);
+                return ImainViewModel.GetLanguage().GetString(leftKey);
             }
-            else if (this.src_id == idUpdater && !string.IsNullOrEmpty(v4) && !string.IsNullOrEmpty(v5) && arrayInfo.Length <= 3)
+            else if (this.src_id == targetId && !string.IsNullOrEmpty(leftKey) && !string.IsNullOrEmpty(otherLeftKey) && arrayInfo.Length <= 3)
             {
 
-                return ImainViewModel.GetLanguage().GetString(v5).Replace(Const.PLACEHOLDER_SRC, srcname);
+                return ImainViewModel.GetLanguage().GetString(otherLeftKey).Replace(Const.PLACEHOLDER_SRC, srcname);
             }
             else
             {
-                return getStringGroup(v1, v2, v3);
+                return getStringGroup(authorKey, youKey, otherKey);
             }
         }
 
-        private string getStringGroup(string v1, string v2, string v3)
+        private string getStringGroup(string authorKey, string youKey, string otherKey)
         {
             var isAuthor = this.src_id == ImainViewModel.GetPersonalPeerID();
 
@@ -637,38 +630,38 @@ namespace ChatWpfLibrary.Domain.Models
             {
                 for (int i = 0; i < arrayInfo.Length; i = i + 3)
                 {
-                    if (v1.Equals("created") && i == 3)
+                    if (authorKey.Equals("created") && i == 3)
                     {
-                        v1 = "added";
-                        v2 = "other_added_you";
-                        v3 = "other_added_other";
+                        authorKey = "added";
+                        youKey = "other_added_you";
+                        otherKey = "other_added_other";
                     }
 
 
-                    int idUpdater = -1;
-                    int.TryParse(arrayInfo[0], out idUpdater);
+                    int targetId = -1;
+                    int.TryParse(arrayInfo[0], out targetId);
 
-                    var updaterIsCurrentClient = idUpdater == ImainViewModel.GetPersonalPeerID() || v2.Equals(v3);
+                    var targetIsCurrentClient = targetId == ImainViewModel.GetPersonalPeerID() || youKey.Equals(otherKey);
                     if (isAuthor)
                     {
-                        if (v1.Equals("changed"))
+                        if (authorKey.Equals("changed"))
                         {
-                            group_event += ImainViewModel.GetLanguage().GetString(v1);
+                            group_event += ImainViewModel.GetLanguage().GetString(authorKey);
                         }
                         else
                         {
-                            group_event += ImainViewModel.GetLanguage().GetString(v1).Replace(Const.PLACEHOLDER_DST, arrayInfo[i + 2] + " " + arrayInfo[i + 1]);
+                            group_event += ImainViewModel.GetLanguage().GetString(authorKey).Replace(Const.PLACEHOLDER_DST, arrayInfo[i + 2] + " " + arrayInfo[i + 1]);
 
                         }
 
                     }
-                    else if (updaterIsCurrentClient)
+                    else if (targetIsCurrentClient)
                     {
-                        group_event += ImainViewModel.GetLanguage().GetString(v2).Replace(Const.PLACEHOLDER_SRC, srcname);
+                        group_event += ImainViewModel.GetLanguage().GetString(youKey).Replace(Const.PLACEHOLDER_SRC, srcname);
                     }
                     else
                     {
-                        group_event += ImainViewModel.GetLanguage().GetString(v3).Replace(Const.PLACEHOLDER_DST, arrayInfo[i + 2] + " " + arrayInfo[i + 1]).Replace(Const.PLACEHOLDER_SRC, srcname);
+                        group_event += ImainViewModel.GetLanguage().GetString(otherKey).Replace(Const.PLACEHOLDER_DST, arrayInfo[i + 2] + " " + arrayInfo[i + 1]).Replace(Const.PLACEHOLDER_SRC, srcname);
                     }
 
                     if (i + 4 < arrayInfo.Length)
@@ -697,8 +690,7 @@ namespace ChatWpfLibrary.Domain.Models
                     try
                     {
                         var message_byte = Convert.FromBase64String(temp_array[i]);
-                        var message_back = System.Text.Encoding.UTF8.GetString(message_byte);
-                        temp_array[i] = message_back;
+                        temp_array[i] = System.Text.Encoding.UTF8.GetString(message_byte);
                     }
                     catch (Exception ex)
                     {
@@ -722,8 +714,7 @@ namespace ChatWpfLibrary.Domain.Models
         {
             get
             {
-                var shouldShow = ImainViewModel?.GetUserInfo().IsAGroup;
-                return shouldShow == true ? Visibility.Visible : Visibility.Collapsed;
+                return ImainViewModel?.GetUserInfo().IsAGroup == true ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -791,7 +782,7 @@ namespace ChatWpfLibrary.Domain.Models
                     {
                         this.titleReply = ImainViewModel.getUsernameContact(ReplyMessage);
                         this.msgReply = ImainViewModel.getMsgMessage(ReplyMessage);
-                        if (ReplyMessage.kind == 101 || ReplyMessage.kind == 102)
+                        if (ReplyMessage.kind == IMAGE_TYPE || ReplyMessage.kind == VIDEO_TYPE)
                         {
                             imageReply = null;
                             visibilityImageReply = Visibility.Visible;
@@ -898,7 +889,7 @@ namespace ChatWpfLibrary.Domain.Models
             {
                 if (ReplyMessage != null)
                 {
-                    if (ReplyMessage.kind == 101 || ReplyMessage.kind == 102)
+                    if (ReplyMessage.kind == IMAGE_TYPE || ReplyMessage.kind == VIDEO_TYPE)
                     {
                         this._visibilityImageReply = Visibility.Visible;
                     }
@@ -1129,14 +1120,14 @@ namespace ChatWpfLibrary.Domain.Models
 
         private (string, string, string, int) getCalendarInfo()
         {
-            var text = this.msg.Substring(20, this.msg.Length - 20).Split("$|$");
+            var fields = this.msg.Substring(20, this.msg.Length - 20).Split("$|$");
 
 
-            if (text.Length > 3)
+            if (fields.Length > 3)
             {
-                if (int.TryParse(text[3], out int temp))
+                if (int.TryParse(fields[3], out int duration))
                 {
-                    return (text[0], text[1], text[2], temp);
+                    return (fields[0], fields[1], fields[2], duration);
                 }
             }
 

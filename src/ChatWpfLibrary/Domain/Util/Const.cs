@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ChatWpfLibrary.Domain.Models;
 
 namespace ChatWpfLibrary.Domain.Util
 {
@@ -52,12 +53,12 @@ namespace ChatWpfLibrary.Domain.Util
         /// </summary>
         public static readonly Dictionary<int, string> KindDescription = new Dictionary<int, string>
         {
-            { 2, "Position" },
-            { 3, "Contact" },
-            { 101, "Image" },
-            { 102, "Video" },
-            { 103, "Audio" },
-            { 104, "File" },
+            { MessageModel.POSITION_TYPE, "Position" },
+            { MessageModel.CONTACT_TYPE, "Contact" },
+            { MessageModel.IMAGE_TYPE, "Image" },
+            { MessageModel.VIDEO_TYPE, "Video" },
+            { MessageModel.AUDIO_TYPE, "Audio" },
+            { MessageModel.FILE_TYPE, "File" },
         };
 
         /// <summary>
