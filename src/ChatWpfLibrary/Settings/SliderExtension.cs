@@ -9,16 +9,12 @@ namespace ChatWpfLibrary
     {
         public static void SetPercent(this Slider slider, int percentage)
         {
-            var duration = TimeSpan.FromSeconds(0.5);
-            var animation = new DoubleAnimation(percentage, duration);
-            slider.BeginAnimation(Slider.ValueProperty, animation); ;
+            slider.BeginAnimation(Slider.ValueProperty, new DoubleAnimation(percentage, TimeSpan.FromSeconds(0.5)));
         }
 
         public static void SetPercentNotSmooth(this Slider slider, int percentage)
         {
-            var duration = TimeSpan.FromSeconds(0.1);
-            var animation = new DoubleAnimation(percentage, duration);
-            slider.BeginAnimation(Slider.ValueProperty, animation); ;
+            slider.BeginAnimation(Slider.ValueProperty, new DoubleAnimation(percentage, TimeSpan.FromSeconds(0.1)));
         }
     }
 }

@@ -32,9 +32,9 @@ namespace ChatWpfLibrary.Settings
             settings.Button_Enter_Ctrl(sender, e); 
         }
 
-        private void ManageSendingComboSelection(int isEnter)
+        private void ManageSendingComboSelection(int sendingCombo)
         {
-            if (isEnter == 0)
+            if (sendingCombo == 0)
             {
                 BorderEnter.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#96C896"));
                 BorderCtrlEnter.Background = new SolidColorBrush(Colors.White);

@@ -42,18 +42,18 @@ namespace ChatWpfLibrary.Settings
 
         private void Button_Dark_Mode(object sender, RoutedEventArgs e)
         {
-            setColorButtonMode(0);
-            settings.SetColorMode(0);
+            setColorButtonMode((int)ChatManager.ColorMode.DARK);
+            settings.SetColorMode((int)ChatManager.ColorMode.DARK);
         }
         private void Button_Light_Mode(object sender, RoutedEventArgs e)
         {
-            setColorButtonMode(1);
-            settings.SetColorMode(1);
+            setColorButtonMode((int)ChatManager.ColorMode.LIGHT);
+            settings.SetColorMode((int)ChatManager.ColorMode.LIGHT);
         }
         private void Button_Auto_Mode(object sender, RoutedEventArgs e)
         {
-            setColorButtonMode(2);
-            settings.SetColorMode(2);
+            setColorButtonMode((int)ChatManager.ColorMode.AUTO);
+            settings.SetColorMode((int)ChatManager.ColorMode.AUTO);
         }
         private void setColorButtonMode(int mode)
         {
@@ -62,19 +62,19 @@ namespace ChatWpfLibrary.Settings
 
             switch (mode)
             {
-                case 1:
+                case (int)ChatManager.ColorMode.LIGHT:
                     LastButton.Background = new SolidColorBrush(Colors.Transparent);
                     ButtonLightMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666")); ;
                     LastButton = ButtonLightMode;
                     break;
 
-                case 0:
+                case (int)ChatManager.ColorMode.DARK:
                     LastButton.Background = new SolidColorBrush(Colors.Transparent);
                     ButtonDarkMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666")); ;
                     LastButton = ButtonDarkMode;
                     break;
 
-                case 2:
+                case (int)ChatManager.ColorMode.AUTO:
                     LastButton.Background = new SolidColorBrush(Colors.Transparent);
                     ButtonAutoMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666")); ;
                     LastButton = ButtonAutoMode;
@@ -124,11 +124,11 @@ namespace ChatWpfLibrary.Settings
             {
                 settings.OpenColorPicker(Container, SettingsViewModel.COLOR_PICKER_TYPE.BACKGROUND);
             }
-            else if (int.Parse(((Border)sender).Tag.ToString()) == 10)
+            else if (int.Parse(((Border)sender).Tag.ToString()) == (int)ChatManager.TypeBackground.PERSONAL_IMAGE)
             {
                 settings.openImagePicker();
             }
-            else if (int.Parse(((Border)sender).Tag.ToString()) == 6)
+            else if (int.Parse(((Border)sender).Tag.ToString()) == (int)ChatManager.TypeBackground.INTERNAL_IMAGE)
             {
                 settings.OpenInternalImagePicker(Container);
             }

@@ -38,7 +38,7 @@ namespace ChatWpfLibrary.UserControlPage
             }
         }
 
-        private int type;
+        private int palette;
         
         private Point LastValidePoint;
         public ColorPickerUserControl(SettingsViewModel settings, SettingsViewModel.COLOR_PICKER_TYPE type)
@@ -72,7 +72,7 @@ namespace ChatWpfLibrary.UserControlPage
         private void Rectangle0_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             startDrag = true;
-            type = int.Parse(((Border)sender).Tag.ToString());
+            palette = int.Parse(((Border)sender).Tag.ToString());
             CanvasColor.Children.Add(CircleFull);
             Mouse.Capture(this);
         }
@@ -88,7 +88,7 @@ namespace ChatWpfLibrary.UserControlPage
                 Point position = e.GetPosition(this);
 
                 Border border;
-                if (type == 0)
+                if (palette == 0)
                 {
                     border = Rectangle0;
 
@@ -106,11 +106,11 @@ namespace ChatWpfLibrary.UserControlPage
 
                 // the palettes change colour only from left to right: the colour is read on their bottom row, which the marker never covers
                 LastValidePoint = new Point(x, locationFromScreen.Y + border.ActualHeight - 1);
-                getScrColor(LastValidePoint, type);
+                getScrColor(LastValidePoint, palette);
             }
         }
 
-        public System.Drawing.Color getScrColor(Point location, int type)
+        public System.Drawing.Color getScrColor(Point location, int palette)
         {
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(1, 1);
             System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmp);
@@ -120,22 +120,18 @@ namespace ChatWpfLibrary.UserControlPage
             bmp.Dispose();
 
 
-            ChooseColor(color, type);
+            ChooseColor(color, palette);
             return color;
         }
 
-        private void ChooseColor(System.Drawing.Color col, int type)
+        private void ChooseColor(System.Drawing.Color col, int palette)
         {
-            byte a = col.A;
-            byte r = col.R;
-            byte g = col.G;
-            byte b = col.B;
-            System.Windows.Media.Color paintcolor = System.Windows.Media.Color.FromArgb(a, r, g, b);
+            System.Windows.Media.Color paintcolor = System.Windows.Media.Color.FromArgb(col.A, col.R, col.G, col.B);
             CircleFull.Fill = new SolidColorBrush(paintcolor);
             Preview.Background = new SolidColorBrush(paintcolor);
             this.ColorPicked = "#" + paintcolor.R.ToString("X2") + paintcolor.G.ToString("X2") + paintcolor.B.ToString("X2");
 
-            if (type == 1)
+            if (palette == 1)
             {
                 ChatManager.Instance.LastBackgroundColor = this.ColorPicked;
             }

@@ -41,8 +41,8 @@ namespace ChatWpfLibrary.UserControlPage
 			MouseButtonEventArgs e)
 		{
 			var path = ((Border) sender).Tag.ToString();
-			settings.ChatManager.updateSettings("Background_image", path);
-			settings.ChatManager.UpdateBackground(6, path);
+			settings.ChatManager.updateSettings(ChatManager.BACKGROUND_IMAGE, path);
+			settings.ChatManager.UpdateBackground((int)ChatManager.TypeBackground.INTERNAL_IMAGE, path);
 			settings.CloseContainer();
 
 		}

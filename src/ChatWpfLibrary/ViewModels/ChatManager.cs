@@ -111,9 +111,9 @@ namespace ChatWpfLibrary.ViewModels
             {
                 ChangeStyle(2);
             }
-            string image = this.Background == (int)ChatManager.TypeBackground.GRADIENT_SINGLE_COLOR
+            string backgroundValue = this.Background == (int)ChatManager.TypeBackground.GRADIENT_SINGLE_COLOR
                            || this.Background == (int)ChatManager.TypeBackground.SINGLE_COLOR ? this.BackgroundColor : this.BackgroundImage;
-            UpdateBackground(this.Background, image);
+            UpdateBackground(this.Background, backgroundValue);
 
         }
 
@@ -530,8 +530,7 @@ namespace ChatWpfLibrary.ViewModels
             string imageBackName = $"{imageRand}.png";
             path = Path.Combine(path, imageBackName);
 
-            var brush = GetImageBrushFromPath(path, stretch, 1.0);
-            return brush;
+            return GetImageBrushFromPath(path, stretch, 1.0);
         }
 
         private System.Windows.Media.ImageBrush GetImageBrushFromPath(string path, System.Windows.Media.Stretch stretch, double opacity)
@@ -679,22 +678,22 @@ namespace ChatWpfLibrary.ViewModels
                 case 0:
 
                     break;
-                case 10:
+                case (int)ChatManager.TypeBackground.PERSONAL_IMAGE:
                     this.MainBackground = GetImageBrushFromPath(value, stretch: System.Windows.Media.Stretch.UniformToFill, opacity: 1.0);
                     break;
-                case 1:
+                case (int)ChatManager.TypeBackground.DEAFULT_IMAGE:
                     this.MainBackground = GetImageBrushFromPath(value);
                     break;
-                case 2:
+                case (int)ChatManager.TypeBackground.SINGLE_COLOR:
                     this.MainBackground = GetSolidColorBrushFromColor(value);
                     break;
-                case 4:
+                case (int)ChatManager.TypeBackground.GRADIENT_SINGLE_COLOR:
                     this.MainBackground = GetLinearGradientBrushColor(value);
                     break;
-                case 5:
+                case (int)ChatManager.TypeBackground.GRADIENT_DOUBLE_COLOR:
                     this.MainBackground = GetImageBrushFromRandomPath(System.Windows.Media.Stretch.UniformToFill);
                     break;
-                case 6:
+                case (int)ChatManager.TypeBackground.INTERNAL_IMAGE:
                     this.MainBackground = GetImageBrushFromPath(value, stretch: System.Windows.Media.Stretch.UniformToFill, opacity: 1.0);
                     break;
                 default:
@@ -990,7 +989,7 @@ namespace ChatWpfLibrary.ViewModels
                     }
                     else
                     {
-                        darkMode = 1; //light mode by default
+                        darkMode = (int)ChatManager.ColorMode.LIGHT; //light mode by default
                     }
                 }
                 return darkMode;

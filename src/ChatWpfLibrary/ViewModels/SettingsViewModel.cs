@@ -38,8 +38,7 @@ namespace ChatWpfLibrary.ViewModels
                     for (var i = 1; i < 42; i++)
                     {
 
-                        var pathImage = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule!.FileName)!, "Resource","backgrounds", $"{i}.png");
-                        _listBackgroundImages.Add(pathImage);
+                        _listBackgroundImages.Add(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule!.FileName)!, "Resource","backgrounds", $"{i}.png"));
                     }
                 }
 
@@ -56,42 +55,42 @@ namespace ChatWpfLibrary.ViewModels
 
         public void Button_Enter(object sender, RoutedEventArgs e)
         {
-            ChatManager.updateSettings("Sending_Combo", "0");
+            ChatManager.updateSettings(ChatManager.SENDING_COMBO, "0");
             ChatManager.ComboToSendMessageType = 0;
         }
 
         public void Button_Enter_Ctrl(object sender, RoutedEventArgs e)
         {
-            ChatManager.updateSettings("Sending_Combo", "1");
+            ChatManager.updateSettings(ChatManager.SENDING_COMBO, "1");
             ChatManager.ComboToSendMessageType = 1;
         }
 
         public void button_openchat_type(int type)
         {
-            ChatManager.updateSettings("opening_combo", type + "");
-            ChatManager.ComboToOpenChatType = (int) type;
+            ChatManager.updateSettings(ChatManager.OPENING_COMBO, type + "");
+            ChatManager.ComboToOpenChatType = type;
         }
 
 
         public void SetColorMode(int mode)
         {
-            if (mode == 0)
+            if (mode == (int)ChatManager.ColorMode.DARK)
             {
                 ChatManager.ChangeStyle(2);
-                ChatManager.updateSettings("Dark_Mode", mode + "");
-                this.ChatManager.DarkMode = 0;
+                ChatManager.updateSettings(ChatManager.DARK_MODE, mode + "");
+                this.ChatManager.DarkMode = (int)ChatManager.ColorMode.DARK;
             }
-            else if (mode == 1)
+            else if (mode == (int)ChatManager.ColorMode.LIGHT)
             {
                 ChatManager.ChangeStyle(0);
-                ChatManager.updateSettings("Dark_Mode", mode + "");
-                this.ChatManager.DarkMode = 1;
+                ChatManager.updateSettings(ChatManager.DARK_MODE, mode + "");
+                this.ChatManager.DarkMode = (int)ChatManager.ColorMode.LIGHT;
             }
             else
             {
                 ChatManager.ChangeStyle(2);
-                ChatManager.updateSettings("Dark_Mode", "2");
-                this.ChatManager.DarkMode = 2;
+                ChatManager.updateSettings(ChatManager.DARK_MODE, "2");
+                this.ChatManager.DarkMode = (int)ChatManager.ColorMode.AUTO;
             }
         }
 
@@ -145,14 +144,14 @@ namespace ChatWpfLibrary.ViewModels
         {
             get
             {
-                var num = 0;
+                var errorCount = 0;
                 if(LogList != null)
                     foreach (var log in LogList)
                     {
-                        num += log.numError;
+                        errorCount += log.numError;
                     }
 
-                return num.ToString();
+                return errorCount.ToString();
             }
             set
             {
@@ -164,14 +163,14 @@ namespace ChatWpfLibrary.ViewModels
         {
             get
             {
-                var num = 0;
+                var warningCount = 0;
                 if (LogList != null)
                     foreach (var log in LogList)
                 {
-                    num += log.numWarning;
+                    warningCount += log.numWarning;
                 }
 
-                return num.ToString();
+                return warningCount.ToString();
             }
             set
             {
@@ -204,8 +203,7 @@ namespace ChatWpfLibrary.ViewModels
 
         private void updateLogLayout(List<Logger.LogObject> list)
         {
-            var result = list.OrderBy(log => -log.numError);
-            foreach (var log in result)
+            foreach (var log in list.OrderBy(log => -log.numError))
             {
                 if (log.numError > 0 || log.numWarning > 0)
                 {
@@ -233,26 +231,26 @@ namespace ChatWpfLibrary.ViewModels
             set
             {
                 ChatManager.Background = value;
-                ChatManager.updateSettings("Background", value.ToString());
+                ChatManager.updateSettings(ChatManager.BACKGROUND, value.ToString());
                 switch (value)
                 {
-                    case 5:
+                    case (int)ChatManager.TypeBackground.GRADIENT_DOUBLE_COLOR:
                         ChatManager.UpdateBackground(value, "");
-                        ChatManager.updateSettings("Background_image", "");
+                        ChatManager.updateSettings(ChatManager.BACKGROUND_IMAGE, "");
                         break;
-                    case 4:
+                    case (int)ChatManager.TypeBackground.GRADIENT_SINGLE_COLOR:
                         ChatManager.UpdateBackground(value, ChatManager.BackgroundColor);
                         break;
-                    case 1:
+                    case (int)ChatManager.TypeBackground.DEAFULT_IMAGE:
                         ChatManager.UpdateBackground(value, ChatManager.PathImagesDictionary[0]);
-                        ChatManager.updateSettings("Background_image", ChatManager.PathImagesDictionary[0]);
+                        ChatManager.updateSettings(ChatManager.BACKGROUND_IMAGE, ChatManager.PathImagesDictionary[0]);
                         break;
-                    case 2:
+                    case (int)ChatManager.TypeBackground.SINGLE_COLOR:
                         if (BackgroundColor != null)
                         {
                             ChatManager.BackgroundColor = BackgroundColor;
                             ChatManager.UpdateBackground(value, BackgroundColor);
-                            ChatManager.updateSettings("Background_color", BackgroundColor);
+                            ChatManager.updateSettings(ChatManager.BACKGROUND_COLOR, BackgroundColor);
                         }
                         break;
                 }
@@ -262,16 +260,14 @@ namespace ChatWpfLibrary.ViewModels
         public void OpenColorPicker(ContentControl container, COLOR_PICKER_TYPE type )
         {
 
-            var userControl = new ColorPickerUserControl(this, type);
-            container.Content = userControl;        
+            container.Content = new ColorPickerUserControl(this, type);
             lastContainer = container;
         }
 
 
         public void OpenInternalImagePicker(ContentControl container)
         {
-            var userControl = new InternalImagePicker(this);
-            container.Content = userControl;
+            container.Content = new InternalImagePicker(this);
             lastContainer = container;
         }
 
@@ -288,19 +284,19 @@ namespace ChatWpfLibrary.ViewModels
             {
                 case COLOR_PICKER_TYPE.BACKGROUND:
                     BackgroundColor = color;
-                    background_id = 2;
+                    background_id = (int)ChatManager.TypeBackground.SINGLE_COLOR;
                     break;
                 case COLOR_PICKER_TYPE.PERSONAL_COLOR:
                     ChatManager.PersonalColor = color;
-                    ChatManager.updateSettings("Personal_color",color);
+                    ChatManager.updateSettings(ChatManager.PERSONAL_COLOR,color);
                     break;
                 case COLOR_PICKER_TYPE.OTHER_COLOR:
                     ChatManager.OtherColor = color;
-                    ChatManager.updateSettings("Other_color",color);
+                    ChatManager.updateSettings(ChatManager.OTHER_COLOR,color);
                     break;
                 case COLOR_PICKER_TYPE.CORNICE_COLOR:
                     ChatManager.CorniceColor = color;
-                    ChatManager.updateSettings("Cornice_color",color);
+                    ChatManager.updateSettings(ChatManager.CORNICE_COLOR,color);
                     break;
             }
         }
@@ -326,8 +322,8 @@ namespace ChatWpfLibrary.ViewModels
                     String internalFilename = IMAGE_PATH + "\\" + Path.GetFileName(filename);
                     File.Copy(filename, internalFilename , true);
                     
-                    ChatManager.updateSettings("Background_image", internalFilename);
-                    ChatManager.UpdateBackground(10, internalFilename);
+                    ChatManager.updateSettings(ChatManager.BACKGROUND_IMAGE, internalFilename);
+                    ChatManager.UpdateBackground((int)ChatManager.TypeBackground.PERSONAL_IMAGE, internalFilename);
                 }
 
         }
