@@ -23,13 +23,6 @@ namespace ChatWpfLibrary.ViewModels
             public int type { get; set; }
         }
 
-        private const int KIND_IMAGE = 2;
-        private const int KIND_TEXT = 3;
-        private const int KIND_AUDIO = 101;
-        private const int KIND_PDF = 102;
-        private const int KIND_FILE = 103;
-        private const int KIND_VIDEO = 104;
-
         private IContactRepository contactRepository = null;
         private IMessageRepository messageRepository = null;
 
@@ -72,13 +65,13 @@ namespace ChatWpfLibrary.ViewModels
 
         public void ReceivedContactList(object sender, SingleStringEventArgs e)
         {
-            String t = e.value;
-            if(t != null)
+            String json = e.value;
+            if(json != null)
             {
-                List<string>? list_str = JsonSerializer.Deserialize<List<string>>(t);
+                List<string>? list_str = JsonSerializer.Deserialize<List<string>>(json);
                 if(list_str != null)
                 {
-                    List<Int32> list = list_str.ConvertAll(_ => int.Parse(_));
+                    List<Int32> list = list_str.ConvertAll(id => int.Parse(id));
                     updateContactList(list);
                 }
             }
@@ -86,9 +79,7 @@ namespace ChatWpfLibrary.ViewModels
 
         public void RequestListFromDelphi()
         {
-            SendMessageClass msg = new SendMessageClass { type = 2 };
-            String json = JsonSerializer.Serialize(msg); 
-            SendMessageManager.SendObject(json);
+            SendMessageManager.SendObject(JsonSerializer.Serialize(new SendMessageClass { type = 2 }));
         }
 
         private async void updateContactList()
@@ -153,9 +144,9 @@ namespace ChatWpfLibrary.ViewModels
                     {
 
                         int msgKind = message.kind;
-                        if (message.kind == KIND_FILE && message.file_name.EndsWith(".m4a") == false)
+                        if (message.kind == MessageModel.AUDIO_TYPE && message.file_name.EndsWith(".m4a") == false)
                         {
-                            msgKind = KIND_VIDEO;
+                            msgKind = MessageModel.FILE_TYPE;
                         }
 
                         String path = getRightPath(message);
@@ -212,12 +203,12 @@ namespace ChatWpfLibrary.ViewModels
         private String getRightPath(MessageModel message)
         {
             String path = "";
-            if (message.kind == KIND_AUDIO || message.kind == KIND_IMAGE ||
-                    message.kind == KIND_VIDEO || message.kind == KIND_PDF || message.kind == KIND_TEXT)
+            if (message.kind == MessageModel.IMAGE_TYPE || message.kind == MessageModel.POSITION_TYPE ||
+                    message.kind == MessageModel.FILE_TYPE || message.kind == MessageModel.VIDEO_TYPE || message.kind == MessageModel.CONTACT_TYPE)
             {
                 path = MessageModelUtil.GetPath(message);
             }
-            else if (message.kind == KIND_FILE)
+            else if (message.kind == MessageModel.AUDIO_TYPE)
             {
                 path = startPathChat + message.peer_id.ToString() + "\\" + message.file_name;
             }

@@ -37,8 +37,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     _pauseImage = new BitmapImage();
                     _pauseImage.BeginInit();
-                    String path = "pack://application:,,,/ChatWpfLibrary;component/images/pause_personal.png";
-                    _pauseImage.UriSource = new Uri(path, UriKind.Absolute);
+                    _pauseImage.UriSource = new Uri("pack://application:,,,/ChatWpfLibrary;component/images/pause_personal.png", UriKind.Absolute);
                     _pauseImage.EndInit();
                 }
                 return _pauseImage;
@@ -53,8 +52,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     _playImage = new BitmapImage();
                     _playImage.BeginInit();
-                    String path = "pack://application:,,,/ChatWpfLibrary;component/images/play_personal.png";
-                    _playImage.UriSource = new Uri(path, UriKind.Absolute);
+                    _playImage.UriSource = new Uri("pack://application:,,,/ChatWpfLibrary;component/images/play_personal.png", UriKind.Absolute);
                     _playImage.EndInit();
                 }
                 return _playImage;
@@ -69,8 +67,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     _downloadImage = new BitmapImage();
                     _downloadImage.BeginInit();
-                    String path = "pack://application:,,,/ChatWpfLibrary;component/images/download_audio.png";
-                    _downloadImage.UriSource = new Uri(path, UriKind.Absolute);
+                    _downloadImage.UriSource = new Uri("pack://application:,,,/ChatWpfLibrary;component/images/download_audio.png", UriKind.Absolute);
                     _downloadImage.EndInit();
                 }
                 return _downloadImage;
@@ -84,8 +81,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     _contactImage = new BitmapImage();
                     _contactImage.BeginInit();
-                    String path = "pack://application:,,,/ChatWpfLibrary;component/images/rubrica.png";
-                    _contactImage.UriSource = new Uri(path, UriKind.Absolute);
+                    _contactImage.UriSource = new Uri("pack://application:,,,/ChatWpfLibrary;component/images/rubrica.png", UriKind.Absolute);
                     _contactImage.EndInit();
                 }
                 return _contactImage;

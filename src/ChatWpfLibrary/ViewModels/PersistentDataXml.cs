@@ -65,9 +65,9 @@ namespace ChatWpfLibrary.ViewModels
                 try
                 {
                     document.InsertBefore(xmldecl, root);
-                    var msg = InsertNewElement(ownerRoot);
-                    var body = InsertNewElement(msg, argument);
-                    InsertNewElement(body, PreTag + peerRoot);
+                    var ownerElement = InsertNewElement(ownerRoot);
+                    var argumentElement = InsertNewElement(ownerElement, argument);
+                    InsertNewElement(argumentElement, PreTag + peerRoot);
                     document.Save(FILE_PATH + fileName);
                 }
                 catch (Exception e)
@@ -104,24 +104,24 @@ namespace ChatWpfLibrary.ViewModels
 
             try
             {
-                var msgNode = document.SelectSingleNode(ownerRoot);
-                if (msgNode != null)
+                var ownerNode = document.SelectSingleNode(ownerRoot);
+                if (ownerNode != null)
                 {
                     try
                     {
-                        var body = msgNode.SelectSingleNode(argument);
-                        if (body != null)
+                        var argumentNode = ownerNode.SelectSingleNode(argument);
+                        if (argumentNode != null)
                         {
                             try
                             {
-                                var msg = body.SelectSingleNode(root);
-                                if (msg != null)
+                                var valueNode = argumentNode.SelectSingleNode(root);
+                                if (valueNode != null)
                                 {
-                                    msg.InnerText = value;
+                                    valueNode.InnerText = value;
                                 }
                                 else
                                 {
-                                    InsertNewElement((XmlElement) body, root, value);
+                                    InsertNewElement((XmlElement) argumentNode, root, value);
                                 }
                             }
                             catch (Exception e)
@@ -129,13 +129,13 @@ namespace ChatWpfLibrary.ViewModels
                                 Logger.E(e.Message, LOG_NAME);
                                 Logger.E(e.StackTrace, LOG_NAME);
                                 Logger.E("Root", LOG_NAME);
-                                InsertNewElement((XmlElement) body, root, value);
+                                InsertNewElement((XmlElement) argumentNode, root, value);
                             }
                         }
                         else
                         {
-                            var body2 = InsertNewElement((XmlElement) msgNode, argument);
-                            InsertNewElement(body2, root, value);
+                            var argumentElement = InsertNewElement((XmlElement) ownerNode, argument);
+                            InsertNewElement(argumentElement, root, value);
                         }
                     }
                     catch (Exception e)
@@ -144,15 +144,14 @@ namespace ChatWpfLibrary.ViewModels
                         Logger.E(e.Message, LOG_NAME);
                         Logger.E(e.StackTrace, LOG_NAME);
                         Logger.E("Argument", LOG_NAME);
-                        var body3 = InsertNewElement((XmlElement) msgNode, argument);
-                        InsertNewElement(body3, root, value);
+                        var argumentElement = InsertNewElement((XmlElement) ownerNode, argument);
+                        InsertNewElement(argumentElement, root, value);
                     }
                 }
                 else
                 {
-                    var msg2 = document.DocumentElement;
-                    var body4 = InsertNewElement(msg2, argument);
-                    InsertNewElement(body4, root, value);
+                    var argumentElement = InsertNewElement(document.DocumentElement, argument);
+                    InsertNewElement(argumentElement, root, value);
                 }
             }
             catch (Exception e)
@@ -160,9 +159,8 @@ namespace ChatWpfLibrary.ViewModels
                 Logger.E(e.Message, LOG_NAME);
                 Logger.E(e.StackTrace, LOG_NAME);
                 Logger.E("OwnerRoot", LOG_NAME);
-                var msg2 = document.DocumentElement;
-                var body4 = InsertNewElement(msg2, argument);
-                InsertNewElement(body4, root, value);
+                var argumentElement = InsertNewElement(document.DocumentElement, argument);
+                InsertNewElement(argumentElement, root, value);
                 
             }
 
@@ -204,10 +202,10 @@ namespace ChatWpfLibrary.ViewModels
             root = PreTag + root;
             try
             {
-                var node = document.SelectSingleNode(ownerRoot);
-                var node2 = node?.SelectSingleNode(argument);
-                var node3 = node2?.SelectSingleNode(root);
-                return node3?.InnerText;
+                var ownerNode = document.SelectSingleNode(ownerRoot);
+                var argumentNode = ownerNode?.SelectSingleNode(argument);
+                var valueNode = argumentNode?.SelectSingleNode(root);
+                return valueNode?.InnerText;
             }
             catch (Exception)
             {

@@ -86,12 +86,11 @@ namespace ChatWpfLibrary.ViewModels
 
         public void createNotification(string title, string message, string groupname, string initials, string json)
         {
-            int n;
-            bool isNumeric = Int32.TryParse(getDbIdFromJson(json), out n);
+            Int32.TryParse(getPeerIdFromJson(json), out int peerId);
 
             string thumbnail = getFilethumbFromJson(json);
 
-            int modulus = Math.Abs(n % 9);
+            int modulus = Math.Abs(peerId % 9);
             ContactModel.ColorDictionary.TryGetValue(modulus, out string initialsBackgroundColor);
             System.Windows.Media.Color back = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(initialsBackgroundColor);
 
@@ -158,7 +157,7 @@ namespace ChatWpfLibrary.ViewModels
 
             return initials;
         }
-        private string getDbIdFromJson(string Json)
+        private string getPeerIdFromJson(string Json)
         {
             try
             {

@@ -54,11 +54,11 @@ namespace ChatWpfLibrary
             if (item == null) 
                 return;
 
-            if (item.DataContext is not ContactModel contactViewModel)
+            if (item.DataContext is not ContactModel contact)
                 return;
             
-            contactViewModel.IsSelected = !contactViewModel.IsSelected;
-            forwardViewModel.ContactSelected(contactViewModel);
+            contact.IsSelected = !contact.IsSelected;
+            forwardViewModel.ContactSelected(contact);
         }
 
         private void Image_MouseDown(object sender, MouseButtonEventArgs e)

@@ -18,10 +18,10 @@ namespace ChatWpfLibrary.objects
 
         public int GetPreviousSNToSearch(int closestSN)
         {
-            bool nofirst = false;
+            bool isFirstSearch = false;
             if (lastSN == -1 && matchesListSN.Count > 0)
             {
-                nofirst = true;
+                isFirstSearch = true;
                 lastSN = matchesListSN.Last().Item1;
                 int closestSNDistance = -1;
                 foreach ((int, string) tuple in matchesListSN.AsEnumerable().Reverse())
@@ -41,7 +41,7 @@ namespace ChatWpfLibrary.objects
                     break;
                 index++;
             }
-            return matchesListSN[Math.Max(index - (nofirst ? 0 : 1), 0)].Item1;
+            return matchesListSN[Math.Max(index - (isFirstSearch ? 0 : 1), 0)].Item1;
         }
 
         public int GetNextSNToSearch(int closestSN)

@@ -62,16 +62,16 @@ namespace ChatWpfLibrary.Domain.Models
         {
             get
             {
-                var NameDesplayString = "";
+                var initials = "";
                 if (name.Length > 0)
                 {
-                    NameDesplayString += name.Substring(0, 1);
+                    initials += name.Substring(0, 1);
                 }
                 if (surname.Length > 0)
                 {
-                    NameDesplayString += surname.Substring(0, 1);
+                    initials += surname.Substring(0, 1);
                 }
-                return NameDesplayString;
+                return initials;
             }
         }
         /// <summary>

@@ -185,8 +185,7 @@ namespace ChatWpfLibrary.Domain.Util
             InternalList = InternalList.GroupBy(x => (x as MessageModel).sn)
                                                         .Select(x => x.First())
                                                         .ToList();
-            var diff2 = count - InternalList.Count;
-            ItemsAddedCount -= diff2;
+            ItemsAddedCount -= count - InternalList.Count;
 
             if (CallBackType != null)
                 CallBackType(0);
@@ -285,8 +284,7 @@ namespace ChatWpfLibrary.Domain.Util
                 }
                 var count = InternalList.Count;
                 InternalList = InternalList.Distinct().ToList();
-                var diff2 = count - InternalList.Count;
-                ItemsAddedCount -= diff2;
+                ItemsAddedCount -= count - InternalList.Count;
                 if (CallBackType != null)
                     CallBackType(1);
                 UpdateChanges(dispatcher, notifyCollection);
@@ -338,8 +336,7 @@ namespace ChatWpfLibrary.Domain.Util
                 }
                 var count = InternalList.Count;
                 InternalList = InternalList.Distinct().ToList();
-                var diff2 = count - InternalList.Count;
-                ItemsAddedCount -= diff2;
+                ItemsAddedCount -= count - InternalList.Count;
                 if (CallBackType != null)
                     CallBackType(1);
                 UpdateChanges(dispatcher, notifyCollection);
@@ -431,12 +428,12 @@ namespace ChatWpfLibrary.Domain.Util
 
         public MessageModel GetElementFromID(int id)
         {
-            foreach (var _ in TotalList)
+            foreach (var item in TotalList)
             {
-                if(_.GetType().Equals(typeof(MessageModel)) &&  
-                    (_ as MessageModel).sn == id)
+                if(item.GetType().Equals(typeof(MessageModel)) &&  
+                    (item as MessageModel).sn == id)
                 {
-                    return _ as MessageModel;
+                    return item as MessageModel;
                 }
             }
      
@@ -493,7 +490,7 @@ namespace ChatWpfLibrary.Domain.Util
         {
             if(item.GetType() == typeof(MessageModel))
             {
-                if ((item as MessageModel).tag.Contains("$|$_Partecipation"))
+                if ((item as MessageModel).tag.Contains(Const.start_tag_call))
                 {
                     MainViewModel.AddCallCalendarInstruction((item as MessageModel).tag);
                 }
@@ -513,7 +510,7 @@ namespace ChatWpfLibrary.Domain.Util
         {
             if (item.GetType() == typeof(MessageModel))
             {
-                if ((item as MessageModel).tag.Contains("$|$_Partecipation"))
+                if ((item as MessageModel).tag.Contains(Const.start_tag_call))
                 {
                     MainViewModel.AddCallCalendarInstruction((item as MessageModel).tag);
                 }
@@ -538,7 +535,7 @@ namespace ChatWpfLibrary.Domain.Util
                 Logger.D("Add async message sn : " + (item as MessageModel).sn);
                 if (item.GetType() == typeof(MessageModel))
                 {
-                    if ((item as MessageModel).tag.Contains("$|$_Partecipation"))
+                    if ((item as MessageModel).tag.Contains(Const.start_tag_call))
                     {
                         MainViewModel.AddCallCalendarInstruction((item as MessageModel).tag);
                     }
@@ -581,7 +578,7 @@ namespace ChatWpfLibrary.Domain.Util
       
                 if (item.GetType() == typeof(MessageModel))
                 {
-                    if ((item as MessageModel).tag.Contains("$|$_Partecipation"))
+                    if ((item as MessageModel).tag.Contains(Const.start_tag_call))
                     {
                         MainViewModel.AddCallCalendarInstruction((item as MessageModel).tag);
                     }
@@ -600,7 +597,7 @@ namespace ChatWpfLibrary.Domain.Util
         {
                 if (item.GetType() == typeof(MessageModel))
                 {
-                    if ((item as MessageModel).tag.Contains("$|$_Partecipation"))
+                    if ((item as MessageModel).tag.Contains(Const.start_tag_call))
                     {
                         MainViewModel.AddCallCalendarInstruction((item as MessageModel).tag);
                     }

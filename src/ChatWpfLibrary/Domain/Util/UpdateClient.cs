@@ -133,10 +133,7 @@ namespace ChatWpfLibrary.Domain.Util
 
         private void DownloadProgressCallback(object sender, DownloadProgressChangedEventArgs e)
         {
-            int percentage = e.ProgressPercentage;
-            var downladed = e.BytesReceived;
-            var total = e.TotalBytesToReceive;
-            var progressValue = (int)((downladed * 100) / total);
+            var progressValue = (int)((e.BytesReceived * 100) / e.TotalBytesToReceive);
             if(last_progress_value != progressValue)
             {
                 Logger.D("Progress : "+ progressValue);
