@@ -236,8 +236,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     JsonElement root = JsonDocument.Parse(Json).RootElement;
                     root = root.GetProperty("tag");
-                    string? tag = root.GetString();
-                    return tag;
+                    return root.GetString();
                 }
             }
             catch (Exception exception)
@@ -257,8 +256,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     JsonElement root = JsonDocument.Parse(Json).RootElement;
                     root = root.GetProperty("search");
-                    string? failureReason = root.GetString();
-                    return failureReason;
+                    return root.GetString();
                 }
             }
             catch (Exception exception)
@@ -414,27 +412,27 @@ namespace ChatWpfLibrary.ViewModels
             loadMessagesFromScroll = true;
             await Task.Run(() =>
             {
-                int tuple = lastTupleScrolled.Item1;
-                List<MessageModel> msgsl;
-                using (var tmsg = new ChatWpfLibrary.Domain.Util.Timer("MainViewModel", "Get list from db", -1))
+                int targetSN = lastTupleScrolled.Item1;
+                List<MessageModel> rangeMessages;
+                using (var dbTimer = new ChatWpfLibrary.Domain.Util.Timer("MainViewModel", "Get list from db", -1))
                 {
-                    msgsl= MessageRepository.GetMessageModelsRange(tuple, messages.TotalList.First().sn).Values.ToList();
-                    if (msgsl.Count == 0)
+                    rangeMessages= MessageRepository.GetMessageModelsRange(targetSN, messages.TotalList.First().sn).Values.ToList();
+                    if (rangeMessages.Count == 0)
                         return;
                 }
-                if(tuple != lastTupleScrolled.Item1)
+                if(targetSN != lastTupleScrolled.Item1)
                 {
-                    messages.InsertTotalItemsWithoutRenderList(msgsl);
+                    messages.InsertTotalItemsWithoutRenderList(rangeMessages);
                     return;
                 }
 
-                foreach(var m in msgsl)
+                foreach(var m in rangeMessages)
                 {
-                    if (m.tag.Contains("$|$_Partecipation"))
+                    if (m.tag.Contains(Const.start_tag_call))
                         AddCallCalendarInstruction(m.tag);
                 }
 
-                messages.InsertUpScroll(msgsl, dispatcher).ToList();
+                messages.InsertUpScroll(rangeMessages, dispatcher).ToList();
             }
             );
         }
@@ -447,18 +445,18 @@ namespace ChatWpfLibrary.ViewModels
             string timestamp_string = messages.Last().time_send;
             if (lastTupleScrolled != null)
                 timestamp_string = lastTupleScrolled.Item2;
-            DateTime testDate = DateTime.Parse(timestamp_string);
+            DateTime shownMonthDate = DateTime.Parse(timestamp_string);
             //Calculate the right month
             deltaMonth = delta == 0 ? 0 : deltaMonth + delta;
-            testDate = testDate.AddMonths(deltaMonth);
+            shownMonthDate = shownMonthDate.AddMonths(deltaMonth);
             //Information for the calendar
-            DateTime firstDayDate = new DateTime(testDate.Year, testDate.Month, 1);
+            DateTime firstDayDate = new DateTime(shownMonthDate.Year, shownMonthDate.Month, 1);
             DayOfWeek firstDayWeek = firstDayDate.DayOfWeek;
-            int daysInMonth = DateTime.DaysInMonth(testDate.Year, testDate.Month);
+            int daysInMonth = DateTime.DaysInMonth(shownMonthDate.Year, shownMonthDate.Month);
 
             int delta_year = 0;
             int delta_month = 0;
-            if(testDate.Month == 1)
+            if(shownMonthDate.Month == 1)
             {
                 delta_year = 1;
             }
@@ -466,13 +464,13 @@ namespace ChatWpfLibrary.ViewModels
             {
                 delta_month = 1;
             }
-            int daysInPreviousMonth = DateTime.DaysInMonth(testDate.Year - delta_year, testDate.Month - delta_month);
+            int daysInPreviousMonth = DateTime.DaysInMonth(shownMonthDate.Year - delta_year, shownMonthDate.Month - delta_month);
 
-            string month_name = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(testDate.Month);
+            string month_name = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(shownMonthDate.Month);
 
-            textBlock.Text = month_name + " " + testDate.Year.ToString();
+            textBlock.Text = month_name + " " + shownMonthDate.Year.ToString();
             grid.Children.Clear();
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < NUM_COLUMN; i++)
             {
                 TextBlock day_of_week_tb = new TextBlock();
                 DateTime day = DateTime.Now.AddDays(i);
@@ -519,7 +517,7 @@ namespace ChatWpfLibrary.ViewModels
                     }
                     else
                     {
-                        DateTime day_date = new DateTime(testDate.Year, testDate.Month, i_day);
+                        DateTime day_date = new DateTime(shownMonthDate.Year, shownMonthDate.Month, i_day);
                         if (DateMessageContainsThisDate(day_date.ToString("yyyy-MM-dd")))
                         {
                             Border pointBorder = new Border();
@@ -537,8 +535,7 @@ namespace ChatWpfLibrary.ViewModels
                         singleBorder.MouseLeftButtonDown += Date_MouseLeftButtonDown;
                         singleBorder.MouseEnter += (s, e) =>
                         {
-                            SolidColorBrush mySolidColorBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#f2f2f2"));
-                            singleBorder.Background = mySolidColorBrush;
+                            singleBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#f2f2f2"));
                         };
                         singleBorder.MouseLeave += (s, e) =>
                         {
@@ -566,8 +563,7 @@ namespace ChatWpfLibrary.ViewModels
             DateTime date = (DateTime)((Border)sender).Tag;
             Tuple<int, string> closest_tuple = DateMessages.OrderBy(m => Math.Abs((DateTime.Parse(m.Item2) - date).Ticks)).FirstOrDefault();
             lastTupleScrolled = closest_tuple ?? new Tuple<int, string>(messages.Last().sn, DateTime.Now.ToString());
-            int value = (DateMessages.IndexOf(lastTupleScrolled) * 100 / DateMessages.Count) - 1;
-            ValueScrollBar = value;
+            ValueScrollBar = (DateMessages.IndexOf(lastTupleScrolled) * 100 / DateMessages.Count) - 1;
             GotToLastTupleScrolled(MainWindow.MainDispatcher);
         }
 
@@ -675,7 +671,7 @@ namespace ChatWpfLibrary.ViewModels
                     {
                         Logger.D("Received a new message sn   : " + e.NewMessage.sn.ToString());
                         Logger.D("Received a new message peer : " + e.NewMessage.peer_id.ToString());
-                        if (e.NewMessage.tag.Contains("$|$_Partecipation"))
+                        if (e.NewMessage.tag.Contains(Const.start_tag_call))
                             AddCallCalendarInstruction(e.NewMessage.tag);
 
                         if (e.NewMessage.msg != null && e.NewMessage.msg.Length > 0)
@@ -726,7 +722,7 @@ namespace ChatWpfLibrary.ViewModels
                         UpdateLastFlagDelivered(messageInList.sn);
                     }
                     //If not present in the date list then add it
-                    if(!IsPresentInDataMessages(messageInList.sn) && messageInList.sn!=0)
+                    if(!IsPresentInDateMessages(messageInList.sn) && messageInList.sn!=0)
                         DateMessages.Add(new Tuple<int, string>(messageInList.sn, messageInList.time_send));
                 }
             }
@@ -769,7 +765,7 @@ namespace ChatWpfLibrary.ViewModels
                 }
             }
         }
-        private bool IsPresentInDataMessages(int sn)
+        private bool IsPresentInDateMessages(int sn)
         {
             return !DateMessages.All(m =>  !m.Item1.Equals(sn) );
         }
@@ -894,8 +890,8 @@ namespace ChatWpfLibrary.ViewModels
             foreach (MessageModel msg in selectedMessages)
             {
                 messages.Remove(msg);
-                string sc = msg.sn == lastMessage.sn ? ")" : ",";
-                jsonTags += '\"' + msg.tag + '\"' + sc;
+                string separator = msg.sn == lastMessage.sn ? ")" : ",";
+                jsonTags += '\"' + msg.tag + '\"' + separator;
             }
             closeSelection();
             selectionModeEnable = false;
@@ -994,7 +990,7 @@ namespace ChatWpfLibrary.ViewModels
                 // Enable forward only if try to forward only TEXT messages
                 foreach (MessageModel msg in selectedMessages)
                 {
-                    if (msg.kind != 0)
+                    if (msg.kind != TEXT_TYPE)
                     {
                         OnlyTextOrSingleMessage = false;
                         return;
@@ -1111,7 +1107,7 @@ namespace ChatWpfLibrary.ViewModels
                 lastContainer.Content = null;
         }
 
-        public string FilesDescription => ChatManager.lang.GetString("send_file").Replace("__DST__", DropFiles.Count.ToString());
+        public string FilesDescription => ChatManager.lang.GetString("send_file").Replace(Const.PLACEHOLDER_DST, DropFiles.Count.ToString());
         public string FilesSendText => "Send";
         public string DialogDescriptionDelete => "Please be aware that you will be deleting " + selectedMessages.Count + (selectedMessages.Count > 1 ? " messages" : " message");
         public string DialogButtonDelete => "Delete";
@@ -1171,30 +1167,29 @@ namespace ChatWpfLibrary.ViewModels
 
         private MessageModel createMsg(string textMsg, string textMsg2, string path, int kind, bool update_message = false)
         {
-            string tag2 = "";
+            string tagSuffix = "";
             if (textMsg2.Length > 0)
             {
-                tag2 = "|||" + textMsg2;
+                tagSuffix = "|||" + textMsg2;
             }else if (update_message)
             {
-                tag2 = Const.CUSTOM_VERSION_NEWS_TAG + Const.CUSTOM_MESSAGE_NEWS_TAG;
+                tagSuffix = Const.CUSTOM_VERSION_NEWS_TAG + Const.CUSTOM_MESSAGE_NEWS_TAG;
             }
             DateTime utc = DateTime.UtcNow;
-            MessageModel msg = new MessageModel
+            return new MessageModel
             {
                 src_id = portal_id,
                 dst_id = peer_id,
                 msg = textMsg,
                 msg2 = textMsg2,
                 kind = kind,
-                tag = GenerateTag() + tag2,
+                tag = GenerateTag() + tagSuffix,
                 time_send = utc.ToString("yyyy-MM-dd HH:mm:ss.fffZ"),
                 file_name = path,
                 peer_id = peer_id,
                 srcname = username,
                 parent_id = ReplyMessage != null ? ReplyMessage.sn : -1
             };
-            return msg;
         }
 
         private MessageModel createMsg(string textMsg, string path, int kind)
@@ -1306,8 +1301,7 @@ namespace ChatWpfLibrary.ViewModels
             lock (lockObject)
             {
                 loadMessages = true;
-                MessageModel first = messages.First();
-                List<MessageModel> olderMessages = MessageRepository.GetMessageModels(first.sn).Values.ToList();
+                List<MessageModel> olderMessages = MessageRepository.GetMessageModels(messages.First().sn).Values.ToList();
                 if (olderMessages.Count == 0)
                 {
                     loadMessages = false;
@@ -1316,7 +1310,7 @@ namespace ChatWpfLibrary.ViewModels
                 }
                 foreach (var m in olderMessages)
                 {
-                    if (m.tag.Contains("$|$_Partecipation"))
+                    if (m.tag.Contains(Const.start_tag_call))
                         AddCallCalendarInstruction(m.tag);
                 }
                 messages.InsertUp(olderMessages, MainWindow.MainDispatcher);
@@ -1535,7 +1529,7 @@ namespace ChatWpfLibrary.ViewModels
                     });
                     foreach (var m in foundMessages)
                     {
-                        if (m.tag.Contains("$|$_Partecipation"))
+                        if (m.tag.Contains(Const.start_tag_call))
                             AddCallCalendarInstruction(m.tag);
                     }
                     messages.NewRangeWithSelection(foundMessages, MainWindow.MainDispatcher, position);
