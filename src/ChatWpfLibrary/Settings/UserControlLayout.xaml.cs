@@ -64,19 +64,19 @@ namespace ChatWpfLibrary.Settings
             {
                 case (int)ChatManager.ColorMode.LIGHT:
                     LastButton.Background = new SolidColorBrush(Colors.Transparent);
-                    ButtonLightMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666")); ;
+                    ButtonLightMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666"));
                     LastButton = ButtonLightMode;
                     break;
 
                 case (int)ChatManager.ColorMode.DARK:
                     LastButton.Background = new SolidColorBrush(Colors.Transparent);
-                    ButtonDarkMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666")); ;
+                    ButtonDarkMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666"));
                     LastButton = ButtonDarkMode;
                     break;
 
                 case (int)ChatManager.ColorMode.AUTO:
                     LastButton.Background = new SolidColorBrush(Colors.Transparent);
-                    ButtonAutoMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666")); ;
+                    ButtonAutoMode.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#22666666"));
                     LastButton = ButtonAutoMode;
                     break;
             }
