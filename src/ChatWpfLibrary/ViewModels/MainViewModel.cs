@@ -365,7 +365,7 @@ namespace ChatWpfLibrary.ViewModels
 
         public void ManageDatePanel(double value, ScrollBar scrollbar, TextBlock textbox, Border border)
         {
-            if(DateMessages==null)
+            if(DateMessages==null || DateMessages.Count == 0)
                 return;
             int index = Math.Max(Math.Min((int)(value * DateMessages.Count - 1),DateMessages.Count-1),0);
             lastTupleScrolled = DateMessages[index]??new Tuple<int, string>(0, "");
@@ -890,7 +890,7 @@ namespace ChatWpfLibrary.ViewModels
             foreach (MessageModel msg in selectedMessages)
             {
                 messages.Remove(msg);
-                string separator = msg.sn == lastMessage.sn ? ")" : ",";
+                string separator = msg == lastMessage ? ")" : ",";
                 jsonTags += '\"' + msg.tag + '\"' + separator;
             }
             closeSelection();
@@ -1534,8 +1534,8 @@ namespace ChatWpfLibrary.ViewModels
                     }
                     messages.NewRangeWithSelection(foundMessages, MainWindow.MainDispatcher, position);
                     SetLastSN(sn);
-                    loadMessagesSearch = false;
                 }
+                loadMessagesSearch = false;
             }
         }
 
@@ -1652,7 +1652,7 @@ namespace ChatWpfLibrary.ViewModels
                             break;
                     }
 
-                    NicknameReply = _replyMessage.src_id != peer_id ? "You" : GetName(Contact, _replyMessage);
+                    NicknameReply = _replyMessage.src_id == portal_id ? "You" : GetName(Contact, _replyMessage);
                     ImagePreviewVisibility = ImagePreview != null && (_replyMessage.kind == IMAGE_TYPE || _replyMessage.kind == POSITION_TYPE || _replyMessage.kind == FILE_TYPE || _replyMessage.kind == VIDEO_TYPE) ? Visibility.Visible : Visibility.Collapsed;
                 }
                 else
@@ -1858,8 +1858,8 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     SearchGridVisibility = Visibility.Collapsed;
                 }
+                mainWindow.FocusOnTextBox();
             }
-            mainWindow.FocusOnTextBox();
             if (lastContainer != null && lastContainer.Content != null)
                 lastContainer.Content = null;
         }
@@ -2041,7 +2041,10 @@ namespace ChatWpfLibrary.ViewModels
                 String[] splited = split[1].Split("$|$");
                 if (splited.Length < 4) return;
                 bool found = false;
-                foreach (var calendar in callCalendarList)
+                List<(int, Poll2.CallCalendar)> calendars;
+                lock (callCalendarList)
+                    calendars = callCalendarList.ToList();
+                foreach (var calendar in calendars)
                 {
                     if (calendar.Item1.ToString().Equals(splited[2]))
                     {
@@ -2057,7 +2060,8 @@ namespace ChatWpfLibrary.ViewModels
                     
                     WindowsClass.dispatcher.Invoke(new Action(() => {
                         Poll2.CallCalendar call = new Poll2.CallCalendar(result, WindowsClass.dispatcher, GetPersonalPeerID());
-                        callCalendarList.Add((result, call));
+                        lock (callCalendarList)
+                            callCalendarList.Add((result, call));
                         if (int.TryParse(splited[3], out int result_of_message))
                         {
                             call.insertOrRemoveNewPartecipant(result_of_message);
@@ -2077,7 +2081,8 @@ namespace ChatWpfLibrary.ViewModels
                 if (calendar.Item1 == id)
                     return calendar.Item2;
             Poll2.CallCalendar call = new Poll2.CallCalendar(id, WindowsClass.dispatcher, GetPersonalPeerID());
-            callCalendarList.Add((id, call));
+            lock (callCalendarList)
+                callCalendarList.Add((id, call));
             return call;
         }
         public bool GetSelectionMode()
@@ -2106,7 +2111,7 @@ namespace ChatWpfLibrary.ViewModels
         }
         public string getUsernameContact(MessageModel message)
         {
-            if (message.src_id == peer_id)
+            if (message.src_id != portal_id)
             {
                 return GetName(Contact, message);
             }
@@ -2199,8 +2204,8 @@ namespace ChatWpfLibrary.ViewModels
             MessageRepository.UpdateFileMessageEvent-= MessageRepository_UpdateFileMessage;
             ContactRepository.UpdateUserStatusEvent -= ContactRepository_UpdateUserStatus;
             PropertyChanged = null;
-            if (timer != null)
-                timer.Stop();
+            if (timerAttach != null)
+                timerAttach.Stop();
             messages.ClearAll();
         }
 
