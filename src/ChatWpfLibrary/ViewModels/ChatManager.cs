@@ -145,7 +145,7 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     if (_lang == null)
                     {
-                        Culture culture = (Culture)Int32.Parse(IniConfigurator.Read("language", "general"));
+                        Culture culture = Int32.TryParse(IniConfigurator.Read("language", "general"), out int language) ? (Culture)language : Culture.ENGLISH;
                         _isArabic = culture == Culture.ARABIC;
                         _lang = TranslationManager.GetLanguage(culture);
                     }
@@ -493,7 +493,8 @@ namespace ChatWpfLibrary.ViewModels
                     if (read != null && read.Length > 0)
                     {
                         int value = 2;
-                        int.TryParse(read, out value);
+                        if (int.TryParse(read, out int parsed))
+                            value = parsed;
                         _customFontSize = 15 + value;
                     }
                     else

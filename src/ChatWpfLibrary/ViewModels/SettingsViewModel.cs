@@ -320,7 +320,8 @@ namespace ChatWpfLibrary.ViewModels
                 {
                     CheckDirectory(IMAGE_PATH);
                     String internalFilename = IMAGE_PATH + "\\" + Path.GetFileName(filename);
-                    File.Copy(filename, internalFilename , true);
+                    if (!Path.GetFullPath(filename).Equals(Path.GetFullPath(internalFilename), StringComparison.OrdinalIgnoreCase))
+                        File.Copy(filename, internalFilename , true);
                     
                     ChatManager.updateSettings(ChatManager.BACKGROUND_IMAGE, internalFilename);
                     ChatManager.UpdateBackground((int)ChatManager.TypeBackground.PERSONAL_IMAGE, internalFilename);

@@ -51,7 +51,7 @@ namespace ChatWpfLibrary.ViewModels
 
                     if (json != null && json.Length > 0)
                     {
-                        JsonDocument doc = JsonDocument.Parse(json);
+                        using JsonDocument doc = JsonDocument.Parse(json);
                         JsonElement root = doc.RootElement;
                         token = root.GetProperty("token").GetString();
                         root.GetProperty("filethumb").GetString();
@@ -163,7 +163,7 @@ namespace ChatWpfLibrary.ViewModels
             {
                 if (Json != null && Json.Length > 0)
                 {
-                    JsonDocument doc = JsonDocument.Parse(Json);
+                    using JsonDocument doc = JsonDocument.Parse(Json);
                     JsonElement root = doc.RootElement;
 
                     return root.GetProperty("peer_id").GetString();
@@ -187,7 +187,7 @@ namespace ChatWpfLibrary.ViewModels
             {
                 if (Json != null && Json.Length > 0)
                 {
-                    JsonDocument doc = JsonDocument.Parse(Json);
+                    using JsonDocument doc = JsonDocument.Parse(Json);
                     JsonElement root = doc.RootElement;
 
                     return root.GetProperty("filethumb").GetString();
