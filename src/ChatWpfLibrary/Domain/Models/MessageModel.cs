@@ -502,7 +502,8 @@ namespace ChatWpfLibrary.Domain.Models
 
             set
             {
-                OnPropertyChangedName("_FileSizeDescription");
+                _FileSizeDescription = value;
+                OnPropertyChangedName("FileSizeDescription");
             }
         }
 

@@ -239,13 +239,13 @@ namespace ChatWpfLibrary.Domain.Util
                             list.Add(log_object);
                         }
                     }
-                    dispatcher.BeginInvoke(DispatcherPriority.Input, new ThreadStart(() => { CallBack(list); }));
                 }
                 catch (Exception ex)
                 {
                     E(ex.Message, null);
                     E(ex.StackTrace, null);
                 }
+                dispatcher.BeginInvoke(DispatcherPriority.Input, new ThreadStart(() => { CallBack(list); }));
             });
         }
 

@@ -227,7 +227,7 @@ namespace ChatWpfLibrary.Domain.Util
             {
                 items = items.Take(MAX_SIZE).ToList();
             }
-            else if (items.Count < MAX_SIZE)
+            else if (items.Count < MAX_SIZE && items.Count > 0)
             {
                 items.AddRange(TotalList.Where(msg => (msg as MessageModel).sn > (items.Last() as MessageModel).sn).Take(MAX_SIZE - items.Count).ToList());
             }
