@@ -94,7 +94,7 @@ namespace ChatWpfLibrary.Settings
         private void ElevationAnimation(Border border, bool up, bool selected)
         {
             DoubleAnimation a = new DoubleAnimation();
-            a.From = up ? 0 : selected ? 10 : 8;
+            a.From = up ? 0 : null; // lowered from the depth it has: a card selected on load stands at 10, one raised by the mouse at 8
             a.To = up? (selected ? 10 : 8) : 0; 
             a.Duration = TimeSpan.FromSeconds(0.2);
 

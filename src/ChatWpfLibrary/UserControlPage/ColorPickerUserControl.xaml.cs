@@ -112,12 +112,11 @@ namespace ChatWpfLibrary.UserControlPage
 
         public System.Drawing.Color getScrColor(Point location, int palette)
         {
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(1, 1);
-            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmp);
+            using System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(1, 1);
+            using System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bmp);
             var locationScreen = PointToScreen(location);
             graphics.CopyFromScreen((int)locationScreen.X, (int)locationScreen.Y, 0, 0, new System.Drawing.Size(1, 1));
             System.Drawing.Color color = bmp.GetPixel(0, 0);
-            bmp.Dispose();
 
 
             ChooseColor(color, palette);

@@ -32,27 +32,28 @@ namespace ChatWpfLibrary
             InitializeComponent();
             DataContext = this;
             if (start) StartAnimation();
+            else SetCurrentValue(SetAnimationProperty, false);
         }
 
         public bool SetAnimation
         {
-            get => RunningAnimation;
-            set
-            {
-                SetValue(SetAnimationProperty, value);
-
-                RunningAnimation = value;
-                if (value)
-                    StartAnimation();
-                else
-                    StopAnimation();
-            }
+            get => (bool)GetValue(SetAnimationProperty);
+            set => SetValue(SetAnimationProperty, value);
         }
 
         // Using a DependencyProperty as the backing store for SetAnimation.  This enables animation, styling, binding, etc...
+        // True by default, as the default constructor starts the animation: setting it again adds no animation
         public static readonly DependencyProperty SetAnimationProperty =
             DependencyProperty.Register("SetAnimation", typeof(bool), typeof(ProgressUndefinedBar),
-                new PropertyMetadata(false));
+                new PropertyMetadata(true, (d, e) =>
+                {
+                    var bar = (ProgressUndefinedBar)d;
+                    bar.RunningAnimation = (bool)e.NewValue;
+                    if (bar.RunningAnimation)
+                        bar.StartAnimation();
+                    else
+                        bar.StopAnimation();
+                }));
 
         public void StartAnimation()
         {

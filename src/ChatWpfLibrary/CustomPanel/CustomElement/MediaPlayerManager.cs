@@ -32,6 +32,7 @@ namespace ChatWpfLibrary
             if (mediaPlayerSample != null && mediaPlayerSample.peer_id == peer)
             {
                 mediaPlayerSample.closeMediaPlayer();
+                mediaPlayerSample.changeImageSource(start: false);
             }
         }
     }
